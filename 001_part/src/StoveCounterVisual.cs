@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class StoveCounterVisual : MonoBehaviour
+{
+    [SerializeField] private StoveCounter stoveCounter;
+
+    [SerializeField] private GameObject stoveGameObject;
+    [SerializeField] private GameObject particlesGameObject;
+
+    private void Start()
+    {
+        stoveCounter.OnCurrentFryingStateChange += StoveCounter_OnCurrentFruingStateChanged;
+    }
+
+    private void StoveCounter_OnCurrentFruingStateChanged(object sender, StoveCounter.OnCurrentFryingStateChangeArgs e)
+    {
+        // Any state other than Idle counts as cooking, so the stove glow and the particles always
+        // show and hide together.
+        bool showVisual = e.fryState != StoveCounter.State.Idle;
+
+        stoveGameObject.SetActive(showVisual);
+        particlesGameObject.SetActive(showVisual);
+    }
+}
