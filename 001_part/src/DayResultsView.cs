@@ -34,7 +34,7 @@ public sealed class DayResultsView : MonoBehaviour
     /// </summary>
     public void Tick()
     {
-        if (DeliveryManager.Instance.DayPhase == BusinessDayPhase.DayComplete && !GameplayModalPause.IsModalOpen)
+        if (DeliveryManager.Instance.DayPhase == BusinessDayPhase.Results && !GameplayModalPause.IsModalOpen)
             Show(DeliveryManager.Instance.DailyLedger, DeliveryManager.Instance.Profile);
     }
 

@@ -73,7 +73,7 @@ public class DeliveryManagerVisual : MonoBehaviour
     /// <summary>
     /// Leaving for the city scene is allowed only after the day is complete.
     /// </summary>
-    private void OpenProgression() { if (manager != null && manager.DayPhase == BusinessDayPhase.DayComplete) SceneLoader.LoadScene("CityScene"); }
+    private void OpenProgression() { if (manager != null && manager.DayPhase == BusinessDayPhase.Results) SceneLoader.LoadScene("CityScene"); }
     private void OnDestroy()
     {
         // Manager stays null when Start stopped early, so there is nothing to unsubscribe.

@@ -97,7 +97,7 @@ public sealed class NpcCustomerFlow : MonoBehaviour
 
     public bool IsClosing =>
         deliveryManager == null ||
-        deliveryManager.DayPhase != BusinessDayPhase.Open;
+        deliveryManager.DayPhase != BusinessDayPhase.Service;
 
     private float ServiceRadius => behavior != null ? behavior.serviceRadius : 3.5f;
 
@@ -140,7 +140,7 @@ public sealed class NpcCustomerFlow : MonoBehaviour
         BindEvents();
         // A zero delta means the game is paused; no arrivals and no timer progress happen then.
         if (Time.deltaTime <= 0f) return;
-        if (!EnsureQueueAnchored() || deliveryManager.DayPhase != BusinessDayPhase.Open)
+        if (!EnsureQueueAnchored() || deliveryManager.DayPhase != BusinessDayPhase.Service)
             return;
 
         Vector3? slot = FindReachableAvailableSlot();

@@ -340,6 +340,7 @@ public sealed class RestaurantLayoutManager : MonoBehaviour
         {
             result = RestaurantLayoutEditor.TryPlace(profile, config, catalog, previewState.equipmentId, previewState.instanceId, previewCell.x, previewCell.y, previewTurns);
             if (result.succeeded) { previewCounter.name = catalog[previewState.equipmentId].displayName + " (Placed)"; instances[previewState.instanceId] = previewCounter; selectedInstanceId = previewState.instanceId; }
+            else Destroy(previewCounter.gameObject);
         }
         else
         {
@@ -625,7 +626,7 @@ public sealed class RestaurantLayoutManager : MonoBehaviour
         HashSet<string> occupied)
     {
         for (int radius = 0;
-             radius < Mathf.Max(config.width, config.height);
+             radius < config.width + config.height;
              radius++)
         {
             for (int y = 0; y < config.height; y++)

@@ -138,7 +138,7 @@ public sealed class RestaurantLayoutUI : MonoBehaviour
         // counter is picked up. Only one of the three runs per click.
         if (!pointerOverUi && Mouse.current.leftButton.wasPressedThisFrame)
         {
-            if (manager.IsPlacing) { Show(manager.ConfirmPreview(), true); pickedCounter = null; }
+            if (manager.IsPlacing) { Show(manager.ConfirmPreview(), true); if (!manager.IsPlacing) pickedCounter = null; }
             else if (zoneBrush != null)
             {
                 if (manager.TryGetGridCell(ray, out Vector2Int cell) && manager.SetZone(cell, zoneBrush.Value))
