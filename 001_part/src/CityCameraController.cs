@@ -139,7 +139,7 @@ public class CityCameraController : MonoBehaviour
         SetCameraActive(cam, toMap);
         SetCameraActive(restaurantManagementCamera, !toMap);
         if (cityCanvas != null) cityCanvas.worldCamera = toMap ? cam : restaurantManagementCamera;
-        CitySceneContext.Set(toMap ? CitySceneMode.MapExploration : CitySceneMode.RestaurantFacade);
+        CitySceneContext.Set(toMap ? CitySceneMode.City : CitySceneMode.Restaurant);
     }
 
     static void DisableBrain(Camera camera)

@@ -8,6 +8,8 @@ using System.Collections.Generic;
 
 public class CityManager : MonoBehaviour
 {
+    public const string CityName = "Marisol";
+
     [Header("Content & Persistence")]
     [SerializeField] private GameContentCatalogSO catalog;
     [SerializeField] private AudioMixerService audioSettings;
@@ -647,7 +649,7 @@ public class CityManager : MonoBehaviour
             return;
         }
         if (managementDashboard == null) return;
-        managementDashboard.OpenManagementDashboard();
+        managementDashboard.OpenManagementDashboard(1); // the MENU tab
         NotifyTip("management-opened");
     }
 

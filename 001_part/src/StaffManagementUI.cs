@@ -337,8 +337,8 @@ public sealed class StaffManagementUI : MonoBehaviour
         GameplayModalPause.Close(ModalId);
         // Closing after a completed day starts the next day. Any path that calls Close, including
         // the property focus actions, therefore also advances play when the day phase is
-        // Completed.
-        if (deliveryManager != null && deliveryManager.DayPhase == BusinessDayPhase.Completed) deliveryManager.StartNextDay();
+        // Results.
+        if (deliveryManager != null && deliveryManager.DayPhase == BusinessDayPhase.Results) deliveryManager.StartNextDay();
     }
 
     private void SyncHud()
@@ -576,10 +576,10 @@ public sealed class StaffManagementUI : MonoBehaviour
                         // the last. This relies on the enum values running 0 to n-1.
                         var nextRole = (StaffRole)(((int)candidate.assignedRole + 1) % Enum.GetValues(typeof(StaffRole)).Length);
                         var result = facade.AssignEmployeeRole(candidate.instanceId, nextRole);
-                        // The facade's result reason is shown as the message. A refresh caused by
-                        // a change event can redraw first, but it leaves the message text alone.
-                        messageText.text = result.reason;
+                        // The facade's result reason is shown as the message. It is written after
+                        // the redraws, since every Refresh rewrites the message text.
                         Refresh();
+                        messageText.text = result.reason;
                         SyncHud();
                     });
             }
@@ -595,8 +595,8 @@ public sealed class StaffManagementUI : MonoBehaviour
                     () =>
                     {
                         var result = facade.HireEmployee(candidate.definitionId);
-                        messageText.text = result.reason;
                         Refresh();
+                        messageText.text = result.reason;
                         SyncHud();
                     });
             }

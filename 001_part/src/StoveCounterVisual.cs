@@ -16,7 +16,7 @@ public class StoveCounterVisual : MonoBehaviour
     {
         // Any state other than Idle counts as cooking, so the stove glow and the particles always
         // show and hide together.
-        bool showVisual = e.fryState != StoveCounter.State.Idle;
+        bool showVisual = e.fryState != StoveCounter.FryState.Idle;
 
         stoveGameObject.SetActive(showVisual);
         particlesGameObject.SetActive(showVisual);

@@ -1,0 +1,16 @@
+using UnityEngine;
+
+/// <summary>Anything that holds at most one KitchenObject: a counter or the player.</summary>
+public interface IKitchenObjectParent
+{
+    /// <summary>The anchor a held object is parented to.</summary>
+    Transform GetKitchenObjectFollowTranform();
+
+    void SetKitchenObject(KitchenObject kitchenObject);
+
+    KitchenObject GetKitchenObject();
+
+    void ClearKitchenObject();
+
+    bool HasKitchenObject();
+}
