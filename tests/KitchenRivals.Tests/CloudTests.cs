@@ -1,0 +1,137 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using KitchenRivals.Cloud;
+using KitchenRivals.Persistence;
+using KitchenRivals.Simulation;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The cloud jobs of part 002 against the Unity Gaming Services stand-in. Each test has its own services
+/// folder (KR_SERVICES_DIR) and one save folder (KR_DATA_DIR) per device it launches.
+/// </summary>
+public class CloudTests : IDisposable
+{
+    readonly string previousDataDir = Environment.GetEnvironmentVariable("KR_DATA_DIR");
+    readonly string previousServicesDir = Environment.GetEnvironmentVariable("KR_SERVICES_DIR");
+    readonly string root = Path.Combine(Path.GetTempPath(), "kr-cloud-" + Guid.NewGuid().ToString("N"));
+
+    public CloudTests()
+    {
+        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", Path.Combine(root, "services"));
+        Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", null);
+        Launch("device-a");
+    }
+
+    public void Dispose()
+    {
+        StandIn.Reset();
+        Environment.SetEnvironmentVariable("KR_DATA_DIR", previousDataDir);
+        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", previousServicesDir);
+        Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", null);
+        if (Directory.Exists(root)) Directory.Delete(root, true);
+    }
+
+    /// <summary>A new play session on a device with its own save folder; the live profile is read from it.</summary>
+    void Launch(string device)
+    {
+        Environment.SetEnvironmentVariable("KR_DATA_DIR", Path.Combine(root, device));
+        StandIn.Reset();
+        ProfileService.Initialize(null);
+    }
+
+    /// <summary>The splash as the game runs it: load the save, reconcile with the cloud, validate, apply settings.</summary>
+    static RestaurantProfile Boot()
+    {
+        var boot = SceneKit.Add<GameBootstrap>("GameBootstrap").Set("contentCatalog", DefaultContent.Build().catalog);
+        boot.StartCoroutine(boot.Run());
+        for (int i = 0; i < 100 && !boot.IsComplete; i++) StandIn.Frame();
+        Assert.True(boot.IsComplete && CloudProfileSync.Reconciled);
+        return boot.Profile;
+    }
+
+    static async Task<RestaurantProfile> CloudCopy()
+    {
+        Assert.True(ProfileRepository.TryLoadJson(await CloudProfileStore.PullAsync(), out var profile));
+        return profile;
+    }
+
+    [Fact]
+    public async Task ASaveMadeThroughTheRepositoryReachesCloudSave()
+    {
+        RestaurantProfile profile = Boot();
+        profile.coins = 321;
+        ProfileService.Repository.Save(profile);
+        // The next save carries the write lock the previous one returned.
+        profile.coins = 654;
+        ProfileService.Repository.Save(profile);
+
+        Assert.Equal(654, (await CloudCopy()).coins);
+    }
+
+    [Fact]
+    public async Task AFreshInstallAdoptsTheCloudCopyAndALocalSaveIsPushedOverIt()
+    {
+        RestaurantProfile first = Boot();
+        first.coins = 777;
+        first.restaurantName = "Blue Fig";
+        ProfileService.Save(first);
+
+        Launch("device-b");
+        Assert.False(ProfileService.HasSavedProfile);
+        RestaurantProfile adopted = Boot();
+        Assert.Equal(777, adopted.coins);
+        Assert.Equal("Blue Fig", ProfileService.Repository.LoadOrCreate().DisplayName);
+
+        // A device with a save of its own keeps it and overwrites the cloud copy (from another session,
+        // so its first write holds no lock and has to heal the conflict).
+        Launch("device-c");
+        ProfileService.Current.coins = 5;
+        ProfileService.Save(ProfileService.Current);
+        Assert.Equal(5, Boot().coins);
+        Assert.Equal(5, (await CloudCopy()).coins);
+    }
+
+    [Fact]
+    public async Task TheDaysScoreIsSubmittedOncePerDayAndTheStandingsRankThePlayer()
+    {
+        RestaurantProfile profile = Boot();
+        profile.restaurantName = "Blue Fig";
+        profile.culinaryPrestige = 0.6f;
+        profile.citizenPreference = 0.8f;
+        ProfileService.Save(profile);
+        // Saved again on the same day: the score posted for the day stands.
+        profile.culinaryPrestige = 0.2f;
+        ProfileService.Save(profile);
+
+        await CloudRankings.RefreshAsync(true);
+        CloudRankingEntry entry = Assert.Single(CloudRankings.Entries);
+        Assert.Equal((1, "Blue Fig", true), (entry.rank, entry.displayName, entry.isPlayer));
+        Assert.Equal(0.7f, entry.rankingScore, 4);
+        Assert.Equal(1, profile.neighborhoodRank);
+
+        profile.currentDay = 2;
+        ProfileService.Save(profile);
+        await CloudRankings.RefreshAsync(true);
+        Assert.Equal(0.5f, Assert.Single(CloudRankings.Entries).rankingScore, 4);
+    }
+
+    [Fact]
+    public async Task AnUnreachableServiceKeepsTheLocalSaveAndTheNextSaveSignsInAgain()
+    {
+        ProfileService.Current.coins = 5;
+        ProfileService.Save(ProfileService.Current);
+        Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", "1");
+
+        RestaurantProfile profile = Boot();
+        Assert.Equal(5, profile.coins);
+        Assert.False(CloudIdentity.IsReady);
+
+        // Back online: the failed sign-in left the door open, so the next save reaches the cloud.
+        Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", null);
+        profile.coins = 6;
+        ProfileService.Save(profile);
+        Assert.Equal(6, (await CloudCopy()).coins);
+    }
+}
