@@ -5,7 +5,6 @@ using KitchenRivals.Simulation;
 using TMPro;
 using Unity.AI.Navigation;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -28,7 +27,6 @@ public static class GameScene
         camera.transform.position = new Vector3(3f, 14f, -14f);
         camera.transform.LookAt(new Vector3(3f, 0f, -2f));
         camera.gameObject.AddComponent<AudioListener>();
-        Place<EventSystem>("EventSystem");
 
         var deliveryManager = Place<DeliveryManager>("DeliveryManager").Set("contentCatalog", Scenes.Catalog);
         var input = Place<GameInput>("GameInput");
@@ -197,7 +195,6 @@ public static class GameScene
         Into(results, "resultsPanel", "resultsText", "nextDayButton");
         Label(Field<Button>(results, "nextDayButton"));
         var tutorial = SceneKit.Add<KitchenRatTutorial>("KitchenRatTutorial", canvas.transform);
-        Into(tutorial, "panel", "titleText", "bodyText", "dismissButton", "disableButton");
         Field<TMP_Text>(tutorial, "dismissLabel").transform.SetParent(Field<Button>(tutorial, "dismissButton").transform, false);
 
         SceneKit.Make("DeliveryManagerVisual", canvas.transform).AddComponent<DeliveryManagerVisual>()
@@ -207,18 +204,19 @@ public static class GameScene
     }
 
     /// <summary>The StaffManagementModal prefab: chrome, tab template, three row slots and the staff card template
-    /// under the panel; the open button beside it.</summary>
+    /// under the panel; the open button beside the panel.</summary>
     public static StaffManagementUI Dashboard(Transform parent)
     {
         var ui = SceneKit.Add<StaffManagementUI>("StaffManagement", parent);
-        Into(ui, "panel", "tabContainer", "coinsText", "messageText", "titleText", "subtitleText", "closeButton", "closeTopButton", "previousPageButton", "nextPageButton", "pageText");
         var panel = Field<GameObject>(ui, "panel").transform;
         var tab = Field<Button>(ui, "tabButtonTemplate");
         tab.transform.SetParent(Field<Transform>(ui, "tabContainer"), false);
         Label(tab);
         SceneKit.Make("BackgroundFill", SceneKit.Make("PanelBackground", tab.transform).transform).AddComponent<Image>();
         tab.gameObject.SetActive(false);
-        Field<GameObject>(ui, "openButtonObject").AddComponent<Button>();
+        var open = Field<GameObject>(ui, "openButtonObject");
+        open.transform.SetParent(ui.transform, false);
+        open.AddComponent<Button>();
 
         var rowType = typeof(StaffManagementUI).GetNestedType("RowSlot", BindingFlags.NonPublic);
         var rows = Array.CreateInstance(rowType, 3);

@@ -69,7 +69,7 @@ public static class Program
                 Frames(1);
                 break;
             case "screen": Screen(); break;
-            case "quit": return false;
+            case "quit": Application.Quit(); Frames(1); return false;
             default: Console.WriteLine("unknown command: " + command); break;
         }
         return !StandIn.QuitRequested;
@@ -77,7 +77,7 @@ public static class Program
 
     private static void Frames(int count)
     {
-        for (var i = 0; i < count && !StandIn.QuitRequested; i++) StandIn.Frame(FrameTime);
+        for (var i = 0; i < count; i++) StandIn.Frame(FrameTime);
     }
 
     private static Key ParseKey(string name)
