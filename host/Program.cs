@@ -11,6 +11,7 @@ using UnityEngine.UI;
 public static class Program
 {
     private const float FrameTime = 1f / 60f;
+    private static int soundsShown;
 
     public static void Main()
     {
@@ -45,10 +46,10 @@ public static class Program
             case "wait": Frames(Mathf.RoundToInt(float.Parse(args[0], CultureInfo.InvariantCulture) / FrameTime)); break;
             case "frames": Frames(int.Parse(args[0])); break;
             case "key":
-                var key = ParseKey(args[0]);
-                InputStandIn.SetKey(key, true);
+                var keys = args[0].Split('+').Select(ParseKey).ToArray();
+                foreach (var key in keys) InputStandIn.SetKey(key, true);
                 Frames(args.Length > 1 ? int.Parse(args[1]) : 1);
-                InputStandIn.SetKey(key, false);
+                foreach (var key in keys) InputStandIn.SetKey(key, false);
                 Frames(1);
                 break;
             case "type": InputStandIn.TypeText(rest); Frames(1); break;
@@ -114,10 +115,15 @@ public static class Program
             var text = go.GetComponent<TMP_Text>();
             if (text != null && text.enabled && !string.IsNullOrWhiteSpace(text.text))
                 Console.WriteLine("  " + text.text.Replace("\n", " | ") + "    <" + go.name + ">");
+            var image = go.GetComponent<Image>();
+            if (image != null && image.enabled && image.fillAmount < 1f) Console.WriteLine($"  (bar {go.name} = {image.fillAmount:0.00})");
             var slider = go.GetComponent<Slider>();
             if (slider != null) Console.WriteLine($"  (slider {go.name} = {slider.value:0.00})");
             var button = go.GetComponent<Button>();
             if (button != null) Console.WriteLine($"  [{go.name}]" + (button.interactable ? "" : " (disabled)"));
         }
+        if (StandIn.PlayedSounds.Count > soundsShown)
+            Console.WriteLine("  (sounds: " + string.Join(", ", StandIn.PlayedSounds.Skip(soundsShown).Select(s => s.clip != null ? s.clip.name : "-")) + ")");
+        soundsShown = StandIn.PlayedSounds.Count;
     }
 }
