@@ -51,14 +51,14 @@ public static class GameScene
         for (var i = 0; i < effects.Length; i++) effects[i] = Source("SoundEffect" + i, audio.transform);
         audio.Set("audioClipRefsSO", content.audioClipRefs).Set("soundEffectSources", effects).Set("musicSource", Source("Music", audio.transform));
 
-        var customers = Place<NpcCustomerFlow>("NpcCustomerFlow")
+        var wardrobe = Wardrobe();
+        Place<NpcCustomerFlow>("NpcCustomerFlow")
             .Set("deliveryManager", deliveryManager).Set("customerPrefab", NpcPrefab<NpcAgent>("Customer"))
             .Set("spawnCorner", Point("SpawnCorner", new Vector3(12f, 0f, -2f)))
             .Set("exitPoint", Point("ExitPoint", new Vector3(12f, 0f, -5.5f)))
-            .Set("clothTextures", Wardrobe());
-        customers.transform.position = new Vector3(9f, 0f, -2f);
+            .Set("clothTextures", wardrobe);
         Place<RestaurantAmbience>("RestaurantAmbience")
-            .Set("layout", layout).Set("npcPrefab", NpcPrefab<NpcAmbientWalker>("Diner")).Set("clothTextures", Wardrobe());
+            .Set("layout", layout).Set("npcPrefab", NpcPrefab<NpcAmbientWalker>("Diner")).Set("clothTextures", wardrobe);
 
         Hud(deliveryManager);
         Scenes.Menu(false, deliveryManager, input);
@@ -150,7 +150,7 @@ public static class GameScene
     {
         var npc = StandIn.NewPrefab(name);
         npc.AddComponent<T>();
-        var rig = npc.AddComponent<NpcVisualRig>();
+        npc.AddComponent<NpcVisualRig>();
         SceneKit.Make("Body", npc.transform).AddComponent<MeshRenderer>();
         var head = SceneKit.Make("Head", npc.transform);
         head.transform.localPosition = new Vector3(0f, 1.6f, 0f);
@@ -211,12 +211,14 @@ public static class GameScene
         var panel = Field<GameObject>(ui, "panel").transform;
         var tab = Field<Button>(ui, "tabButtonTemplate");
         tab.transform.SetParent(Field<Transform>(ui, "tabContainer"), false);
+        tab.gameObject.AddComponent<Image>();
         Label(tab);
         SceneKit.Make("BackgroundFill", SceneKit.Make("PanelBackground", tab.transform).transform).AddComponent<Image>();
         tab.gameObject.SetActive(false);
         var open = Field<GameObject>(ui, "openButtonObject");
         open.transform.SetParent(ui.transform, false);
         open.AddComponent<Button>();
+        open.AddComponent<Image>();
 
         var rowType = typeof(StaffManagementUI).GetNestedType("RowSlot", BindingFlags.NonPublic);
         var rows = Array.CreateInstance(rowType, 3);
@@ -239,7 +241,9 @@ public static class GameScene
             if (field.FieldType == typeof(GameObject)) { field.SetValue(slot, root); continue; }
             var button = field.Name.EndsWith("Label") ? type.GetField(field.Name.Replace("Label", "Button")) : null;
             var holder = button != null ? ((Component)button.GetValue(slot)).transform : root.transform;
-            field.SetValue(slot, SceneKit.Make(field.Name, holder).AddComponent(field.FieldType));
+            var part = SceneKit.Make(field.Name, holder).AddComponent(field.FieldType);
+            if (part is Button) part.gameObject.AddComponent<Image>(); // the button's own graphic
+            field.SetValue(slot, part);
         }
         return slot;
     }

@@ -180,7 +180,7 @@ public sealed class StaffManagementUI : MonoBehaviour
 
     private void HandleDayCompleted(object sender, DeliveryManager.OnDayCompletedEventArgs args)
     {
-        if (openButtonObject != null) openButtonObject.SetActive(false);
+        if (openButtonObject != null) openButtonObject.SetActive(true);
     }
 
     private void HandleDayStarted(object sender, EventArgs args)
