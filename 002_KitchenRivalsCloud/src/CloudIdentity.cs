@@ -55,11 +55,7 @@ namespace KitchenRivals.Cloud
         {
             // Not thread-safe, but Unity callers run on the main thread, so two callers never race
             // to start separate handshakes.
-            var attempt = handshake ?? HandshakeAsync();
-            // A handshake that failed without ever yielding has already cleared the field in its
-            // catch, before this assignment; keep it cleared so the retry stays open.
-            handshake = attempt.IsCompletedSuccessfully && !attempt.Result ? null : attempt;
-            return attempt;
+            return handshake ?? (handshake = HandshakeAsync());
         }
 
         /// <summary>
