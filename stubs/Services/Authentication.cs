@@ -20,9 +20,8 @@ namespace Unity.Services.Authentication
 
         public string PlayerId { get; private set; }
 
-        public Task SignInAnonymouslyAsync()
+        public Task SignInAnonymouslyAsync() => ServicesData.Answer(() =>
         {
-            ServicesData.ThrowIfOffline();
             var account = ServicesData.Read<Account>("authentication");
             if (string.IsNullOrEmpty(account.playerId))
             {
@@ -32,8 +31,7 @@ namespace Unity.Services.Authentication
 
             PlayerId = account.playerId;
             IsSignedIn = true;
-            return Task.CompletedTask;
-        }
+        });
 
         /// <summary>The signed-in player, for the other services stand-ins.</summary>
         internal static string RequirePlayerId()

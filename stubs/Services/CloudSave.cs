@@ -36,9 +36,8 @@ namespace Unity.Services.CloudSave
 
         static string FileName() => "cloudsave/" + ServicesData.SafeName(AuthenticationService.RequirePlayerId());
 
-        public Task<Dictionary<string, Item>> LoadAsync(ISet<string> keys, LoadOptions options)
+        public Task<Dictionary<string, Item>> LoadAsync(ISet<string> keys, LoadOptions options) => ServicesData.Answer(() =>
         {
-            ServicesData.ThrowIfOffline();
             var stored = ServicesData.Read<Dictionary<string, StoredItem>>(FileName());
             var result = new Dictionary<string, Item>();
             foreach (var key in keys)
@@ -49,12 +48,11 @@ namespace Unity.Services.CloudSave
                 }
             }
 
-            return Task.FromResult(result);
-        }
+            return result;
+        });
 
-        public Task<Dictionary<string, string>> SaveAsync(IDictionary<string, SaveItem> data, SaveOptions options)
+        public Task<Dictionary<string, string>> SaveAsync(IDictionary<string, SaveItem> data, SaveOptions options) => ServicesData.Answer(() =>
         {
-            ServicesData.ThrowIfOffline();
             var file = FileName();
             var stored = ServicesData.Read<Dictionary<string, StoredItem>>(file);
             foreach (var pair in data)
@@ -76,8 +74,8 @@ namespace Unity.Services.CloudSave
             }
 
             ServicesData.Write(file, stored);
-            return Task.FromResult(locks);
-        }
+            return locks;
+        });
 
         sealed class StoredValue : IDeserializable
         {

@@ -2,7 +2,10 @@
 // Also holds the data folder shared by the services stand-ins:
 //   KR_SERVICES_DIR        folder of the JSON files (default <temp>/KitchenRivals/services), read on each call
 //   KR_SERVICES_OFFLINE=1  every service call fails as unreachable (HttpRequestException)
+// Every call answers as a server would: later, at the start of the next frame (run by the engine stand-in).
 using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -17,11 +20,7 @@ namespace Unity.Services.Core
 
     public static class UnityServices
     {
-        public static Task InitializeAsync(InitializationOptions options)
-        {
-            ServicesData.ThrowIfOffline();
-            return Task.CompletedTask;
-        }
+        public static Task InitializeAsync(InitializationOptions options) => ServicesData.Answer(() => { });
     }
 
     /// <summary>The JSON files behind the services stand-ins; read fresh on every call.</summary>
@@ -36,13 +35,44 @@ namespace Unity.Services.Core
             }
         }
 
-        internal static void ThrowIfOffline()
+        static List<Action> pending = new List<Action>();
+
+        [ModuleInitializer]
+        internal static void Install()
         {
-            if (Environment.GetEnvironmentVariable("KR_SERVICES_OFFLINE") == "1")
+            UnityEngine.Engine.FrameStarting += () =>
             {
-                throw new HttpRequestException("Unity Gaming Services are unreachable (KR_SERVICES_OFFLINE=1).");
-            }
+                var answers = pending;
+                pending = new List<Action>();
+                answers.ForEach(answer => answer());
+            };
+            UnityEngine.Engine.Resetting += () => pending.Clear();
         }
+
+        /// <summary>The call's answer: the work runs at the start of the next frame (or fails when offline).</summary>
+        internal static Task<T> Answer<T>(Func<T> work)
+        {
+            var answer = new TaskCompletionSource<T>();
+            pending.Add(() =>
+            {
+                try
+                {
+                    if (Environment.GetEnvironmentVariable("KR_SERVICES_OFFLINE") == "1")
+                    {
+                        throw new HttpRequestException("Unity Gaming Services are unreachable (KR_SERVICES_OFFLINE=1).");
+                    }
+
+                    answer.SetResult(work());
+                }
+                catch (Exception exception)
+                {
+                    answer.SetException(exception);
+                }
+            });
+            return answer.Task;
+        }
+
+        internal static Task Answer(Action work) => Answer<object>(() => { work(); return null; });
 
         internal static T Read<T>(string name) where T : new()
         {

@@ -37,9 +37,8 @@ namespace Unity.Services.Leaderboards
 
         static string FileName(string leaderboardId) => "leaderboards/" + ServicesData.SafeName(leaderboardId);
 
-        public Task AddPlayerScoreAsync(string leaderboardId, double score, AddPlayerScoreOptions options)
+        public Task AddPlayerScoreAsync(string leaderboardId, double score, AddPlayerScoreOptions options) => ServicesData.Answer(() =>
         {
-            ServicesData.ThrowIfOffline();
             var playerId = AuthenticationService.RequirePlayerId();
             var board = ServicesData.Read<List<StoredScore>>(FileName(leaderboardId));
             var entry = board.FirstOrDefault(e => e.playerId == playerId);
@@ -52,12 +51,10 @@ namespace Unity.Services.Leaderboards
             entry.score = score;
             entry.metadata = options?.Metadata == null ? null : JsonConvert.SerializeObject(options.Metadata);
             ServicesData.Write(FileName(leaderboardId), board);
-            return Task.CompletedTask;
-        }
+        });
 
-        public Task<LeaderboardScoresPage> GetScoresAsync(string leaderboardId, GetScoresOptions options)
+        public Task<LeaderboardScoresPage> GetScoresAsync(string leaderboardId, GetScoresOptions options) => ServicesData.Answer(() =>
         {
-            ServicesData.ThrowIfOffline();
             AuthenticationService.RequirePlayerId();
             var board = ServicesData.Read<List<StoredScore>>(FileName(leaderboardId));
             var ranked = board.OrderByDescending(e => e.score).ToList(); // stable: ties keep submission order
@@ -74,8 +71,8 @@ namespace Unity.Services.Leaderboards
                 });
             }
 
-            return Task.FromResult(page);
-        }
+            return page;
+        });
     }
 }
 

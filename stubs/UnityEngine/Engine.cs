@@ -145,6 +145,9 @@ namespace UnityEngine
         {
             if (inFrame) throw new InvalidOperationException("StandIn.Frame is already running");
             inFrame = true;
+            // The engine's thread is the main thread: awaits resume inline where their task completes (the
+            // services answer during FrameStarting), never on another thread, as Unity's main-thread context keeps them.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             try
             {
                 Time.unscaledDeltaTime = dt;

@@ -51,14 +51,23 @@ public class CloudTests : IDisposable
         return boot.Profile;
     }
 
-    static async Task<RestaurantProfile> CloudCopy()
+    /// <summary>Runs frames until what is in flight has landed: the services answer in a later frame.</summary>
+    static void Settle()
     {
-        Assert.True(ProfileRepository.TryLoadJson(await CloudProfileStore.PullAsync(), out var profile));
+        for (int i = 0; i < 30; i++) StandIn.Frame();
+    }
+
+    static RestaurantProfile CloudCopy()
+    {
+        Settle();
+        Task<string> pull = CloudProfileStore.PullAsync();
+        Settle();
+        Assert.True(ProfileRepository.TryLoadJson(pull.Result, out var profile));
         return profile;
     }
 
     [Fact]
-    public async Task ASaveMadeThroughTheRepositoryReachesCloudSave()
+    public void ASaveMadeThroughTheRepositoryReachesCloudSave()
     {
         RestaurantProfile profile = Boot();
         profile.coins = 321;
@@ -67,16 +76,17 @@ public class CloudTests : IDisposable
         profile.coins = 654;
         ProfileService.Repository.Save(profile);
 
-        Assert.Equal(654, (await CloudCopy()).coins);
+        Assert.Equal(654, CloudCopy().coins);
     }
 
     [Fact]
-    public async Task AFreshInstallAdoptsTheCloudCopyAndALocalSaveIsPushedOverIt()
+    public void AFreshInstallAdoptsTheCloudCopyAndALocalSaveIsPushedOverIt()
     {
         RestaurantProfile first = Boot();
         first.coins = 777;
         first.restaurantName = "Blue Fig";
         ProfileService.Save(first);
+        Settle();
 
         Launch("device-b");
         Assert.False(ProfileService.HasSavedProfile);
@@ -90,22 +100,25 @@ public class CloudTests : IDisposable
         ProfileService.Current.coins = 5;
         ProfileService.Save(ProfileService.Current);
         Assert.Equal(5, Boot().coins);
-        Assert.Equal(5, (await CloudCopy()).coins);
+        Assert.Equal(5, CloudCopy().coins);
     }
 
     [Fact]
-    public async Task TheDaysScoreIsSubmittedOncePerDayAndTheStandingsRankThePlayer()
+    public void TheDaysScoreIsSubmittedOncePerDayAndTheStandingsRankThePlayer()
     {
         RestaurantProfile profile = Boot();
         profile.restaurantName = "Blue Fig";
         profile.culinaryPrestige = 0.6f;
         profile.citizenPreference = 0.8f;
         ProfileService.Save(profile);
+        Settle();
         // Saved again on the same day: the score posted for the day stands.
         profile.culinaryPrestige = 0.2f;
         ProfileService.Save(profile);
 
-        await CloudRankings.RefreshAsync(true);
+        Settle();
+        CloudRankings.RefreshAsync(true);
+        Settle();
         CloudRankingEntry entry = Assert.Single(CloudRankings.Entries);
         Assert.Equal((1, "Blue Fig", true), (entry.rank, entry.displayName, entry.isPlayer));
         Assert.Equal(0.7f, entry.rankingScore, 4);
@@ -113,12 +126,14 @@ public class CloudTests : IDisposable
 
         profile.currentDay = 2;
         ProfileService.Save(profile);
-        await CloudRankings.RefreshAsync(true);
+        Settle();
+        CloudRankings.RefreshAsync(true);
+        Settle();
         Assert.Equal(0.5f, Assert.Single(CloudRankings.Entries).rankingScore, 4);
     }
 
     [Fact]
-    public async Task AnUnreachableServiceKeepsTheLocalSaveAndTheNextSaveSignsInAgain()
+    public void AnUnreachableServiceKeepsTheLocalSaveAndTheNextSaveSignsInAgain()
     {
         ProfileService.Current.coins = 5;
         ProfileService.Save(ProfileService.Current);
@@ -132,6 +147,6 @@ public class CloudTests : IDisposable
         Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", null);
         profile.coins = 6;
         ProfileService.Save(profile);
-        Assert.Equal(6, (await CloudCopy()).coins);
+        Assert.Equal(6, CloudCopy().coins);
     }
 }
