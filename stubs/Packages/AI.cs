@@ -7,7 +7,7 @@ using UnityEngine.AI;
 
 namespace UnityEngine.AI
 {
-    public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
+    public enum NavMeshPathStatus { PathComplete = 0, PathInvalid = 2 }
 
     public struct NavMeshHit
     {
@@ -55,7 +55,7 @@ namespace UnityEngine.AI
         [NonSerialized] Vector3 destination;
         public float speed { get; set; } = 3.5f;
         public float angularSpeed { get; set; } = 120f;
-        public float stoppingDistance { get; set; }
+        public float stoppingDistance { get; }
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool autoBraking { get; set; } = true;

@@ -67,6 +67,6 @@ namespace UnityEngine.EventSystems
     }
 
     public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerEnterHandler { }
+    public interface IPointerExitHandler { }
 }

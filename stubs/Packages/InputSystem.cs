@@ -8,9 +8,9 @@
 //   bool InputStandIn.Click(GameObject target)            left click: OnPointerClick on the first active object from target up
 //                                                         its parents that has enabled IPointerClickHandlers (a Button raises
 //                                                         onClick when interactable); false when nothing handles it
-// At the start of every frame (before any Update) the changes since the last frame are latched: wasPressedThisFrame and
-// wasReleasedThisFrame are true for exactly that one frame (a press and release between two frames shows as both), then
-// every enabled InputAction is evaluated and raises started/performed/canceled.
+// At the start of every frame (before any Update) the changes since the last frame are latched: wasPressedThisFrame is
+// true for exactly that one frame (also for a press and release between two frames), then every enabled InputAction
+// is evaluated and raises started/performed/canceled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,26 +22,24 @@ namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl
     {
-        bool down, pendingPress, pendingRelease;
+        bool down, pendingPress;
         public bool isPressed => down;
         public bool wasPressedThisFrame { get; private set; }
-        public bool wasReleasedThisFrame { get; private set; }
 
         internal void Set(bool value)
         {
             if (value == down) return;
             down = value;
-            if (value) pendingPress = true; else pendingRelease = true;
+            if (value) pendingPress = true;
         }
 
         internal void Latch()
         {
             wasPressedThisFrame = pendingPress;
-            wasReleasedThisFrame = pendingRelease;
-            pendingPress = pendingRelease = false;
+            pendingPress = false;
         }
 
-        internal void Clear() { down = pendingPress = pendingRelease = false; wasPressedThisFrame = wasReleasedThisFrame = false; }
+        internal void Clear() { down = pendingPress = false; wasPressedThisFrame = false; }
     }
 
     public class KeyControl : ButtonControl { }
@@ -113,9 +111,7 @@ namespace UnityEngine.InputSystem
     /// <summary>Stand-in-only input injection for the host and the tests (see the file header).</summary>
     public static class InputStandIn
     {
-#pragma warning disable CA2255 // the stand-in hooks itself into the engine's frame when the assembly loads
         [ModuleInitializer]
-#pragma warning restore CA2255
         internal static void Hook()
         {
             Engine.FrameStarting += BeginFrame;
@@ -143,7 +139,7 @@ namespace UnityEngine.InputSystem
             {
                 var handlers = t.GetComponents<IPointerClickHandler>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
                 if (handlers.Length == 0) continue;
-                var data = new PointerEventData(EventSystem.current) { position = Mouse.current.position.value };
+                var data = new PointerEventData(EventSystem.current);
                 foreach (var h in handlers) h.OnPointerClick(data);
                 return true;
             }

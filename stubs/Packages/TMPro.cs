@@ -4,7 +4,7 @@ using UnityEngine.UI;
 namespace TMPro
 {
     public enum FontStyles { Normal = 0, Bold = 1 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1 }
+    public enum TextOverflowModes { Ellipsis = 1 }
 
     public abstract class TMP_Text : MaskableGraphic
     {

@@ -77,7 +77,7 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        public enum Transition { None, ColorTint }
+        public enum Transition { ColorTint = 1 }
 
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
@@ -89,7 +89,7 @@ namespace UnityEngine.UI
         };
         public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
         // Unity's editor fills targetGraphic with the object's own Graphic when the component is added.
-        public Image image { get => (targetGraphic ? targetGraphic : GetComponent<Graphic>()) as Image; set => targetGraphic = value; }
+        public Image image => (targetGraphic ? targetGraphic : GetComponent<Graphic>()) as Image;
 
         /// <summary>Makes this the EventSystem's selected object (nothing happens without an EventSystem).</summary>
         public void Select()
@@ -101,7 +101,7 @@ namespace UnityEngine.UI
     public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 
         /// <summary>A click (always the left button here) on an active, interactable button raises onClick.</summary>
         public void OnPointerClick(PointerEventData eventData)
@@ -114,9 +114,9 @@ namespace UnityEngine.UI
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         float current;
-        public float minValue { get; set; } = 0f;
-        public float maxValue { get; set; } = 1f;
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+        public float minValue { get; } = 0f;
+        public float maxValue { get; } = 1f;
+        public SliderEvent onValueChanged { get; } = new SliderEvent();
 
         /// <summary>Clamped to minValue..maxValue; a change raises onValueChanged.</summary>
         public float value { get => current; set => Set(value, true); }

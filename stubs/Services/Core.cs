@@ -1,4 +1,4 @@
-// Stand-in for Unity Gaming Services Core (Unity.Services.Core): initialisation with an environment name.
+// Stand-in for Unity Gaming Services Core (Unity.Services.Core): initialisation (the environment name is not kept).
 // Also holds the data folder shared by the services stand-ins:
 //   KR_SERVICES_DIR        folder of the JSON files (default <temp>/KitchenRivals/services), read on each call
 //   KR_SERVICES_OFFLINE=1  every service call fails as unreachable (HttpRequestException)
@@ -15,7 +15,6 @@ namespace Unity.Services.Core
 {
     public class InitializationOptions
     {
-        internal string EnvironmentName { get; set; }
     }
 
     public static class UnityServices
@@ -106,7 +105,6 @@ namespace Unity.Services.Core.Environments
     {
         public static InitializationOptions SetEnvironmentName(this InitializationOptions options, string environmentName)
         {
-            options.EnvironmentName = environmentName;
             return options;
         }
     }

@@ -9,14 +9,13 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         [NonSerialized] internal readonly List<string> triggers = new List<string>();
         public void SetBool(string name, bool value) => bools[name] = value;
-        public bool GetBool(string name) => bools.TryGetValue(name, out var v) && v;
         /// <summary>Kept in the order set (internal `triggers`).</summary>
         public void SetTrigger(string name) => triggers.Add(name);
     }
 
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5 }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
+    public enum ParticleSystemShapeType { Sphere = 0, Cone = 4 }
+    public enum ParticleSystemSimulationSpace { World = 1 }
+    public enum ParticleSystemRenderMode { Billboard }
 
     public class ParticleSystemRenderer : Renderer
     {
@@ -89,15 +88,6 @@ namespace UnityEngine
         public EmissionModule emission => new EmissionModule(settings);
         public ShapeModule shape => new ShapeModule(settings);
 
-        [NonSerialized] bool playing;
-        public bool isPlaying => playing;
-        public void Play(bool withChildren = true) { playing = true; if (withChildren) ForChildren(p => p.Play(false)); }
-        public void Stop(bool withChildren = true) { playing = false; if (withChildren) ForChildren(p => p.Stop(false)); }
-        void ForChildren(Action<ParticleSystem> action)
-        {
-            foreach (var p in GetComponentsInChildren<ParticleSystem>()) if (p != this) action(p);
-        }
-        void OnEnable() { if (settings.playOnAwake) playing = true; }
-        void OnDisable() => playing = false;
+        public void Play(bool withChildren = true) { }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's AudioSource, AudioClip and AudioListener: nothing is heard; plays are recorded in
-// StandIn.PlayedSounds (clip, volume, position) so the host and tests can see them.
+// StandIn.PlayedSounds (the clip) so the host and tests can see them.
 using System;
 
 namespace UnityEngine
@@ -8,11 +8,10 @@ namespace UnityEngine
     {
         AudioClip() { }
         public int samples { get; private set; }
-        public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public class AudioSource : Behaviour
@@ -29,7 +28,7 @@ namespace UnityEngine
         public void Play()
         {
             playing = true; paused = false; time = 0;
-            StandIn.PlayedSounds.Add(new StandIn.PlayedSound(clip, volume, transform.position));
+            StandIn.PlayedSounds.Add(new StandIn.PlayedSound(clip));
         }
         public void Stop() { playing = false; paused = false; time = 0; }
         public void Pause() { if (playing) paused = true; }

@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     internal static class Engine
     {
-        /// <summary>Live GameObjects in creation order (scene, DontDestroyOnLoad and asset ones).</summary>
+        /// <summary>Live GameObjects in creation order (scene and asset ones).</summary>
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static int building, cloning;
         static bool Suppressed => building > 0 || cloning > 0;
@@ -153,7 +153,6 @@ namespace UnityEngine
                 Time.unscaledDeltaTime = dt;
                 Time.deltaTime = dt * Time.timeScale;
                 Time.time += Time.deltaTime;
-                Time.unscaledTime += dt;
                 Time.frameCount++;
                 FrameStarting?.Invoke();
                 // Start before the first Update; repeated for components that Start itself brings in.
@@ -288,7 +287,7 @@ namespace UnityEngine
             if (index < 0) { Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings."); return; }
             if (!initDone) RunInitializeMethods();
             foreach (var go in objects.ToArray())
-                if (!go.destroyed && go.transform.parent is null && !go.isAsset && !go.dontDestroyOnLoad) DestroyNow(go);
+                if (!go.destroyed && go.transform.parent is null && !go.isAsset) DestroyNow(go);
             activeScene = new Scene(name);
             building++;
             try { scenes[index].build(); }
@@ -297,31 +296,30 @@ namespace UnityEngine
             SceneManager.RaiseSceneLoaded(activeScene, LoadSceneMode.Single);
         }
 
-        static readonly Dictionary<Assembly, List<(RuntimeInitializeLoadType, MethodInfo)>> initMethods = new Dictionary<Assembly, List<(RuntimeInitializeLoadType, MethodInfo)>>();
+        static readonly Dictionary<Assembly, List<MethodInfo>> initMethods = new Dictionary<Assembly, List<MethodInfo>>();
         /// <summary>Static [RuntimeInitializeOnLoadMethod] methods of the game (a new play session).</summary>
         internal static void RunInitializeMethods()
         {
             initDone = true;
-            var found = new List<(RuntimeInitializeLoadType, MethodInfo)>();
+            var found = new List<MethodInfo>();
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 if (!initMethods.TryGetValue(asm, out var list))
                 {
-                    initMethods[asm] = list = new List<(RuntimeInitializeLoadType, MethodInfo)>();
+                    initMethods[asm] = list = new List<MethodInfo>();
                     if (asm == typeof(Object).Assembly || asm.GetReferencedAssemblies().Any(a => a.Name == typeof(Object).Assembly.GetName().Name))
                     {
                         Type[] types;
                         try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException ex) { types = ex.Types.Where(t => t != null).ToArray(); }
                         foreach (var t in types)
                             foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                                if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is { } a && m.GetParameters().Length == 0)
-                                    list.Add((a.loadType, m));
+                                if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)) && m.GetParameters().Length == 0)
+                                    list.Add(m);
                     }
                 }
                 found.AddRange(list);
             }
-            var rank = new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded, RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad, RuntimeInitializeLoadType.AfterSceneLoad };
-            foreach (var (_, m) in found.OrderBy(f => Array.IndexOf(rank, f.Item1)))
+            foreach (var m in found)
                 try { m.Invoke(null, null); } catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
         }
 

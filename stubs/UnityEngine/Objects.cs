@@ -46,16 +46,10 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, true, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, true, (position, rotation));
 
         /// <summary>Deferred to the end of the current (or next) frame.</summary>
         public static void Destroy(Object obj) { if (obj) Engine.DestroyLater(obj); }
-        public static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go) go.transform.root.gameObject.dontDestroyOnLoad = true;
-        }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(findObjectsInactive);
@@ -66,10 +60,9 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool m_Active = true, isAsset, dontDestroyOnLoad;
+        internal bool m_Active = true, isAsset;
         public Transform transform { get; internal set; }
         public string tag { get; set; } = "Untagged";
-        public GameObject gameObject => this;
 
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
@@ -102,11 +95,8 @@ namespace UnityEngine
             if (type == typeof(RectTransform)) return transform is RectTransform r ? r : Engine.SwapToRectTransform(this);
             if (Attribute.IsDefined(type, typeof(DisallowMultipleComponent), true) && GetComponent(type)) return null;
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && !GetComponent(rt)) AddComponent(rt);
-            var c = (Component)Activator.CreateInstance(type, true);
-            c.gameObject = this;
-            components.Add(c);
+                if (!GetComponent(req.m_Type0)) AddComponent(req.m_Type0);
+            var c = AddComponentRaw(type);
             Engine.ActivateComponent(c);
             return c;
         }
@@ -122,11 +112,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => transform.GetComponent<T>();
         public Component GetComponent(Type type) => transform.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => transform.TryGetComponent(out component);
-        public T[] GetComponents<T>() => transform.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => transform.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>(bool includeInactive = false) => transform.GetComponentInParent<T>(includeInactive);
     }
 
     public class Component : Object

@@ -5,9 +5,7 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
-        internal override bool EnabledForMessages => enabled;
-        public bool isTrigger { get; set; }
+        public bool isTrigger { get; }
         /// <summary>World bounds; the base collider is a unit box under its transform.</summary>
         public virtual Bounds bounds => Geometry.WorldBox(transform, Vector3.zero, Vector3.one);
     }
@@ -23,13 +21,11 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public Transform transform => collider ? collider.transform : null;
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
     {
-        static Collider[] Colliders() => Engine.Find<Collider>(false).Where(c => c.enabled).ToArray();
+        static Collider[] Colliders() => Engine.Find<Collider>(false).ToArray();
 
         /// <summary>Nearest box in front of the origin; boxes the ray starts inside are not hit (as in Unity).</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)
@@ -41,14 +37,12 @@ namespace UnityEngine
                 var b = c.bounds;
                 if (b.Contains(ray.origin) || !b.IntersectRay(ray, out var d) || d > maxDistance || d >= best) continue;
                 best = d;
-                hitInfo = new RaycastHit { collider = c, point = ray.GetPoint(d), distance = d };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider is not null;
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity) =>
             Raycast(new Ray(origin, direction), out hitInfo, maxDistance);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity) =>
-            Raycast(new Ray(origin, direction), out _, maxDistance);
 
         /// <summary>Sweeps the capsule (segment point1-point2, radius) along direction: each box grown by the radius is
         /// tested with rays from points along the segment. Boxes the capsule overlaps at the start are ignored.</summary>

@@ -39,14 +39,14 @@ namespace UnityEngine
             PlayedSounds.Clear();
         }
 
-        /// <summary>Active scene and DontDestroyOnLoad objects, in creation order.</summary>
+        /// <summary>Active scene objects, in creation order.</summary>
         public static IEnumerable<GameObject> AllGameObjects() => Engine.Live().ToArray();
 
         /// <summary>A sound started by AudioSource.Play (nothing is heard).</summary>
         public readonly struct PlayedSound
         {
-            public readonly AudioClip clip; public readonly float volume; public readonly Vector3 position;
-            public PlayedSound(AudioClip clip, float volume, Vector3 position) { this.clip = clip; this.volume = volume; this.position = position; }
+            public readonly AudioClip clip;
+            public PlayedSound(AudioClip clip) { this.clip = clip; }
         }
         /// <summary>Every AudioSource.Play in order (cleared by Reset).</summary>
         public static readonly List<PlayedSound> PlayedSounds = new List<PlayedSound>();
