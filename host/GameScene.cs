@@ -237,7 +237,7 @@ public static class GameScene
         var root = SceneKit.Make(name, parent);
         foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
-            if (field.IsNotSerialized) continue;
+            if (field.IsDefined(typeof(NonSerializedAttribute), false)) continue;
             if (field.FieldType == typeof(GameObject)) { field.SetValue(slot, root); continue; }
             var button = field.Name.EndsWith("Label") ? type.GetField(field.Name.Replace("Label", "Button")) : null;
             var holder = button != null ? ((Component)button.GetValue(slot)).transform : root.transform;

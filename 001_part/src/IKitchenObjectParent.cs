@@ -8,8 +8,6 @@ public interface IKitchenObjectParent
 
     void SetKitchenObject(KitchenObject kitchenObject);
 
-    KitchenObject GetKitchenObject();
-
     void ClearKitchenObject();
 
     bool HasKitchenObject();

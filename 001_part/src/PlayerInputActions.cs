@@ -1,4 +1,3 @@
-using System;
 using UnityEngine.InputSystem;
 
 /// <summary>
@@ -6,7 +5,7 @@ using UnityEngine.InputSystem;
 /// "Player" map with Move (WASD and the arrow keys), Interact (E), InteractAlternative (F) and
 /// Pause (Escape). The map is built in code rather than read from the asset's JSON.
 /// </summary>
-public class PlayerInputActions : IDisposable
+public class PlayerInputActions
 {
     private readonly InputActionMap m_Player;
     private readonly InputAction m_Player_Move;

@@ -53,7 +53,7 @@ namespace KitchenRivals.Simulation
         /// demandMultiplier when the dish carries the trend's favoured tag.
         /// </summary>
         public static CustomerEvaluation Evaluate(CustomerArchetype customer, RecipeDefinition recipe, int offeredPrice, CityTrend trend,
-            float expectedQuality = 0.75f, float atmosphere = 0.5f)
+            float expectedQuality, float atmosphere)
         {
             var evaluation = new CustomerEvaluation();
             string liked = FirstShared(customer.likedTags, recipe.cuisineTags);
