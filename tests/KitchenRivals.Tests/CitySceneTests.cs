@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using KitchenRivals.Cloud;
 using KitchenRivals.Persistence;
@@ -12,24 +10,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The city jobs in CityScene as the host builds it, driven by clicks, keys and the mouse.</summary>
-public class CitySceneTests : IDisposable
+public class CitySceneTests : GameTest
 {
-    readonly string root = Path.Combine(Path.GetTempPath(), "kr-city-" + Guid.NewGuid().ToString("N"));
-
-    public CitySceneTests()
-    {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", Path.Combine(root, "data"));
-        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", Path.Combine(root, "services"));
-        Scenes.Register();
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", null);
-        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", null);
-        if (Directory.Exists(root)) Directory.Delete(root, true);
-    }
+    public CitySceneTests() { Scenes.Register(); }
 
     // ---- the scene as the main menu's New Game leaves it (tips off unless asked), optionally owning a property ----
 
@@ -47,28 +30,7 @@ public class CitySceneTests : IDisposable
         Frames(2);
     }
 
-    static RestaurantProfile Saved() => ProfileService.Repository.LoadOrCreate();
-
-    static void Frames(int count) { for (var i = 0; i < count; i++) StandIn.Frame(); }
-
-    static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
-
-    static GameObject Find(string name) => StandIn.AllGameObjects()
-        .FirstOrDefault(go => go.activeInHierarchy && (go.name == name || PathOf(go.transform).EndsWith("/" + name)));
-
     static bool Shown(string name) => Find(name) != null;
-
-    static string Text(string name) => Find(name).GetComponent<TMP_Text>().text;
-
-    static void Click(string name) { Assert.True(InputStandIn.Click(Find(name)), name); Frames(1); }
-
-    static void Hold(int frames, params Key[] keys)
-    {
-        foreach (var key in keys) InputStandIn.SetKey(key, true);
-        Frames(frames);
-        foreach (var key in keys) InputStandIn.SetKey(key, false);
-        Frames(1);
-    }
 
     /// <summary>A click on the layout grid cell (x, y) as the restaurant camera sees it.</summary>
     static void ClickCell(int x, int y, int button = 0)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using KitchenRivals.Cloud;
 using KitchenRivals.Persistence;
@@ -11,32 +10,14 @@ using Xunit;
 /// The cloud jobs of part 002 against the Unity Gaming Services stand-in. Each test has its own services
 /// folder (KR_SERVICES_DIR) and one save folder (KR_DATA_DIR) per device it launches.
 /// </summary>
-public class CloudTests : IDisposable
+public class CloudTests : GameTest
 {
-    readonly string previousDataDir = Environment.GetEnvironmentVariable("KR_DATA_DIR");
-    readonly string previousServicesDir = Environment.GetEnvironmentVariable("KR_SERVICES_DIR");
-    readonly string root = Path.Combine(Path.GetTempPath(), "kr-cloud-" + Guid.NewGuid().ToString("N"));
-
-    public CloudTests()
-    {
-        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", Path.Combine(root, "services"));
-        Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", null);
-        Launch("device-a");
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", previousDataDir);
-        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", previousServicesDir);
-        Environment.SetEnvironmentVariable("KR_SERVICES_OFFLINE", null);
-        if (Directory.Exists(root)) Directory.Delete(root, true);
-    }
+    public CloudTests() { Launch("device-a"); }
 
     /// <summary>A new play session on a device with its own save folder; the live profile is read from it.</summary>
     void Launch(string device)
     {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", Path.Combine(root, device));
+        UseDataDir(device);
         StandIn.Reset();
         ProfileService.Initialize(null);
     }

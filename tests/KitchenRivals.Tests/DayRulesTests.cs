@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using KitchenRivals.Persistence;
 using KitchenRivals.Simulation;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The restaurant day through DeliveryManager and its services, on the shipped content.</summary>
-public class DayRulesTests : IDisposable
+public class DayRulesTests : GameTest
 {
-    readonly string previousDataDir = Environment.GetEnvironmentVariable("KR_DATA_DIR");
-    readonly string dataDir = Path.Combine(Path.GetTempPath(), "kr-day-" + Guid.NewGuid().ToString("N"));
     readonly DefaultContent content;
     readonly DeliveryManager manager;
     readonly Player chef;
@@ -19,8 +16,6 @@ public class DayRulesTests : IDisposable
 
     public DayRulesTests()
     {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", dataDir);
-        StandIn.Reset();
         content = DefaultContent.Build();
         ProfileService.Write(null, content.catalog.balance.CreateProfile());
         var go = new GameObject("DeliveryManager");
@@ -33,15 +28,6 @@ public class DayRulesTests : IDisposable
         counter = UnityEngine.Object.Instantiate(content.deliveryCounter);
         StandIn.Frame();
     }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", previousDataDir);
-        if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
-    }
-
-    static RestaurantProfile Saved() => new ProfileRepository(() => null).LoadOrCreate();
 
     CustomerArchetype Customer(params string[] favourites)
     {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using KitchenRivals.Persistence;
 using KitchenRivals.Simulation;
@@ -12,23 +11,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The kitchen and service jobs in GameScene as the host builds it, driven by keys and clicks.</summary>
-public class GameSceneTests : IDisposable
+public class GameSceneTests : GameTest
 {
-    readonly string previousDataDir = Environment.GetEnvironmentVariable("KR_DATA_DIR");
-    readonly string dataDir = Path.Combine(Path.GetTempPath(), "kr-game-" + Guid.NewGuid().ToString("N"));
-
-    public GameSceneTests()
-    {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", dataDir);
-        Scenes.Register();
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", previousDataDir);
-        if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
-    }
+    public GameSceneTests() { Scenes.Register(); }
 
     // ---- the scene, as a player reaches it: a saved restaurant that owns a property ----
 
@@ -46,7 +31,6 @@ public class GameSceneTests : IDisposable
         return profile;
     }
 
-    static RestaurantProfile Saved() => ProfileService.Repository.LoadOrCreate();
     static DeliveryManager Manager => DeliveryManager.Instance;
     static Player Chef => Player.Instance;
 
@@ -67,24 +51,6 @@ public class GameSceneTests : IDisposable
         StandIn.Frame();
     }
 
-    static void Hold(int frames, params Key[] keys)
-    {
-        foreach (var key in keys) InputStandIn.SetKey(key, true);
-        for (var i = 0; i < frames; i++) StandIn.Frame();
-        foreach (var key in keys) InputStandIn.SetKey(key, false);
-        StandIn.Frame();
-    }
-
-    static GameObject Find(string name) =>
-        StandIn.AllGameObjects().FirstOrDefault(go => go.name == name && go.activeInHierarchy);
-
-    static void Click(string name)
-    {
-        Assert.True(InputStandIn.Click(Find(name) ?? throw new InvalidOperationException("no active " + name)));
-        StandIn.Frame();
-    }
-
-    static string Text(string name) => Find(name)?.GetComponent<TMP_Text>().text;
     static string[] Texts(string name) =>
         StandIn.AllGameObjects().Where(go => go.name == name && go.activeInHierarchy).Select(go => go.GetComponent<TMP_Text>().text).ToArray();
 

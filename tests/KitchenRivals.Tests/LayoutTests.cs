@@ -1,20 +1,15 @@
-using System;
-using System.IO;
 using KitchenRivals.Persistence;
 using KitchenRivals.Simulation;
 using UnityEngine;
 using Xunit;
 
 /// <summary>Layout editing through RestaurantLayoutManager: grid 11 x 7, entrance (4, 3).</summary>
-public class LayoutTests : IDisposable
+public class LayoutTests : GameTest
 {
-    readonly string dataDir = Path.Combine(Path.GetTempPath(), "kr-layout-" + Guid.NewGuid().ToString("N"));
     readonly RestaurantLayoutManager manager;
 
     public LayoutTests()
     {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", dataDir);
-        StandIn.Reset();
         ProfileService.Write(null, new RestaurantProfile { coins = 1000 });
         var catalog = ScriptableObject.CreateInstance<GameContentCatalogSO>();
         catalog.equipment.Add(Equipment("stove", "Stove", 40, 20, 1));
@@ -24,13 +19,6 @@ public class LayoutTests : IDisposable
         manager = go.AddComponent<RestaurantLayoutManager>().Set("contentCatalog", catalog);
         go.SetActive(true);
         StandIn.Frame();
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", null);
-        if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
     }
 
     static EquipmentDefinitionSO Equipment(string id, string name, int price, int sellPrice, int width)
@@ -51,8 +39,6 @@ public class LayoutTests : IDisposable
         manager.UpdatePreview(new Vector2Int(x, y));
         return manager.ConfirmPreview();
     }
-
-    static RestaurantProfile Saved() => new ProfileRepository(() => null).LoadOrCreate();
 
     [Fact]
     public void AValidPlacementIsPaidAndSavedAndARefusedOneChangesNothing()

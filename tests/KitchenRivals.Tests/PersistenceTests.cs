@@ -6,24 +6,12 @@ using KitchenRivals.Simulation;
 using UnityEngine;
 using Xunit;
 
-public class PersistenceTests : IDisposable
+public class PersistenceTests : GameTest
 {
-    readonly string previousDataDir = Environment.GetEnvironmentVariable("KR_DATA_DIR");
-    readonly string dataDir = Path.Combine(Path.GetTempPath(), "kr-persistence-" + Guid.NewGuid().ToString("N"));
-
     public PersistenceTests()
     {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", dataDir);
-        StandIn.Reset();
         // A fresh install in an empty folder: the live profile starts over.
         ProfileService.Initialize(null);
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", previousDataDir);
-        if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
     }
 
     [Fact]
@@ -82,7 +70,6 @@ public class PersistenceTests : IDisposable
 
         // The same copy as the save on disk: the game starts a new profile instead.
         var balance = ScriptableObject.CreateInstance<GameBalanceSO>();
-        Directory.CreateDirectory(dataDir);
         File.WriteAllText(ProfileRepository.FilePath, json);
         RestaurantProfile started = ProfileService.Initialize(balance.CreateProfile);
         Assert.Equal(balance.startingCoins, started.coins);

@@ -1,38 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using KitchenRivals.Persistence;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The start as the host runs it: the splash bootstrap, then the main menu.</summary>
-public class StartTests : IDisposable
+public class StartTests : GameTest
 {
-    readonly string root = Path.Combine(Path.GetTempPath(), "kr-start-" + Guid.NewGuid().ToString("N"));
-
-    public StartTests()
-    {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", Path.Combine(root, "data"));
-        Environment.SetEnvironmentVariable("KR_SERVICES_DIR", Path.Combine(root, "services"));
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        foreach (var name in new[] { "KR_DATA_DIR", "KR_SERVICES_DIR", "KR_SERVICES_OFFLINE" }) Environment.SetEnvironmentVariable(name, null);
-        if (Directory.Exists(root)) Directory.Delete(root, true);
-    }
-
-    static void Frames(int count) { for (var i = 0; i < count; i++) StandIn.Frame(); }
-
-    static GameObject Active(string name) => StandIn.AllGameObjects().First(g => g.name == name && g.activeInHierarchy);
-
-    static void Click(string name) { Assert.True(InputStandIn.Click(Active(name))); Frames(2); }
-
     /// <summary>Starts the game as the host does and runs the splash until the main menu is up.</summary>
     static GameBootstrap Start(List<float> progress = null)
     {
@@ -75,14 +52,14 @@ public class StartTests : IDisposable
     public void ContinueIsOfferedOnlyOnceNewGameHasSavedAndOpensTheCity()
     {
         Start();
-        Assert.False(Active("continueButton").GetComponent<Button>().interactable);
+        Assert.False(Find("continueButton").GetComponent<Button>().interactable);
 
         Click("newGameButton");
         Assert.Equal("CityScene", SceneManager.GetActiveScene().name);
         Assert.True(ProfileService.HasSavedProfile);
 
         Start();
-        Assert.True(Active("continueButton").GetComponent<Button>().interactable);
+        Assert.True(Find("continueButton").GetComponent<Button>().interactable);
         Click("continueButton");
         Assert.Equal("CityScene", SceneManager.GetActiveScene().name);
     }
@@ -92,13 +69,13 @@ public class StartTests : IDisposable
     {
         Start();
         Click("settingsButton");
-        Active("musicSlider").GetComponent<Slider>().value = 0.3f;
+        Find("musicSlider").GetComponent<Slider>().value = 0.3f;
         Click("backButton");
 
         Start();
         Click("settingsButton");
-        Assert.Equal(0.3f, Active("musicSlider").GetComponent<Slider>().value, 3);
-        Assert.Equal("30%", Active("musicValue").GetComponent<TMPro.TMP_Text>().text);
+        Assert.Equal(0.3f, Find("musicSlider").GetComponent<Slider>().value, 3);
+        Assert.Equal("30%", Text("musicValue"));
         Click("backButton");
 
         Click("quitButton");

@@ -1,31 +1,12 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using KitchenRivals.Persistence;
 using KitchenRivals.UI;
 using UnityEngine;
 using Xunit;
 
-public class UiStateTests : IDisposable
+public class UiStateTests : GameTest
 {
-    readonly string previousDataDir = Environment.GetEnvironmentVariable("KR_DATA_DIR");
-    readonly string dataDir = Path.Combine(Path.GetTempPath(), "kr-ui-" + Guid.NewGuid().ToString("N"));
-
-    public UiStateTests()
-    {
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", dataDir);
-        StandIn.Reset();
-        ProfileService.Initialize(null);
-    }
-
-    public void Dispose()
-    {
-        StandIn.Reset();
-        Environment.SetEnvironmentVariable("KR_DATA_DIR", previousDataDir);
-        if (Directory.Exists(dataDir)) Directory.Delete(dataDir, true);
-    }
-
-    static List<string> SavedSteps() => ProfileService.Repository.LoadOrCreate().completedTutorialSteps;
+    public UiStateTests() { ProfileService.Initialize(null); }
 
     [Fact]
     public void ACityTipCompletesOnlyOnItsOwnEventAndIsSaved()
@@ -37,11 +18,11 @@ public class UiStateTests : IDisposable
         Assert.False(ProfileService.HasSavedProfile);
 
         tips.Notify("acknowledge");
-        Assert.Equal(new[] { "city-welcome" }, SavedSteps());
+        Assert.Equal(new[] { "city-welcome" }, Saved().completedTutorialSteps);
 
         tips.Notify("location-bought");
         tips.Notify("location-selected");
-        Assert.Equal(new[] { "city-welcome", "city-select-location" }, SavedSteps());
+        Assert.Equal(new[] { "city-welcome", "city-select-location" }, Saved().completedTutorialSteps);
     }
 
     [Fact]
