@@ -47,6 +47,12 @@ public static class Program
             case "frames": Frames(int.Parse(args[0])); break;
             case "key":
                 var keys = args[0].Split('+').Select(ParseKey).ToArray();
+                if (args.Length > 1 && (args[1] == "down" || args[1] == "up"))
+                {
+                    foreach (var key in keys) InputStandIn.SetKey(key, args[1] == "down");
+                    Frames(1);
+                    break;
+                }
                 foreach (var key in keys) InputStandIn.SetKey(key, true);
                 Frames(args.Length > 1 ? int.Parse(args[1]) : 1);
                 foreach (var key in keys) InputStandIn.SetKey(key, false);
@@ -57,12 +63,23 @@ public static class Program
                 InputStandIn.SetMousePosition(new Vector2(float.Parse(args[0], CultureInfo.InvariantCulture), float.Parse(args[1], CultureInfo.InvariantCulture)));
                 if (args.Length > 2)
                 {
-                    var button = args[2] == "right" ? 1 : 0;
-                    InputStandIn.SetMouseButton(button, true);
-                    Frames(1);
-                    InputStandIn.SetMouseButton(button, false);
+                    var button = Array.IndexOf(new[] { "left", "right", "middle" }, args[2]);
+                    InputStandIn.SetMouseButton(button, args.Length < 4 || args[3] == "down");
+                    if (args.Length < 4)
+                    {
+                        Frames(1);
+                        InputStandIn.SetMouseButton(button, false);
+                    }
                 }
                 Frames(1);
+                break;
+            case "scroll":
+                var notches = int.Parse(args[0]);
+                for (var i = 0; i < Math.Abs(notches); i++)
+                {
+                    InputStandIn.Scroll(Math.Sign(notches));
+                    Frames(1);
+                }
                 break;
             case "click":
                 var target = Find(rest) ?? throw new InvalidOperationException("nothing active named " + rest);
@@ -110,6 +127,12 @@ public static class Program
     private static void Screen()
     {
         Console.WriteLine("[scene " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name + "]");
+        var camera = Camera.main;
+        if (camera != null)
+        {
+            Vector3 at = camera.transform.position, facing = camera.transform.forward;
+            Console.WriteLine($"  (camera {camera.name} at ({at.x:0.0}, {at.y:0.0}, {at.z:0.0}) facing ({facing.x:0.00}, {facing.y:0.00}, {facing.z:0.00}))");
+        }
         foreach (var go in StandIn.AllGameObjects().Where(g => g.activeInHierarchy))
         {
             var text = go.GetComponent<TMP_Text>();

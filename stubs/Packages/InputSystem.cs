@@ -4,6 +4,7 @@
 //   InputStandIn.SetKey(Key key, bool down)               press/release a key (isPressed changes at once)
 //   InputStandIn.SetMousePosition(Vector2 position)       move the pointer (Mouse.delta is the move since the last frame)
 //   InputStandIn.SetMouseButton(int button, bool down)    0 left, 1 right, 2 middle
+//   InputStandIn.Scroll(float notches)                    turns the wheel (Mouse.scroll.y is the turn since the last frame, + away)
 //   InputStandIn.TypeText(string text)                    raises Keyboard.current.onTextInput once per character, at once
 //   bool InputStandIn.Click(GameObject target)            left click: OnPointerClick on the first active object from target up
 //                                                         its parents that has enabled IPointerClickHandlers (a Button raises
@@ -100,12 +101,12 @@ namespace UnityEngine.InputSystem
 
         public Vector2Control position { get; } = new Vector2Control();
         public Vector2Control delta { get; } = new Vector2Control();
-        /// <summary>No wheel is simulated: always zero.</summary>
+        /// <summary>The wheel's turn since the last frame (y, in notches; see InputStandIn.Scroll).</summary>
         public Vector2Control scroll { get; } = new Vector2Control();
         public ButtonControl leftButton { get; } = new ButtonControl();
         public ButtonControl rightButton { get; } = new ButtonControl();
         public ButtonControl middleButton { get; } = new ButtonControl();
-        internal Vector2 moved;
+        internal Vector2 moved, scrolled;
     }
 
     /// <summary>Stand-in-only input injection for the host and the tests (see the file header).</summary>
@@ -130,6 +131,8 @@ namespace UnityEngine.InputSystem
 
         public static void SetMouseButton(int button, bool down) => Buttons()[button].Set(down);
 
+        public static void Scroll(float notches) => Mouse.current.scrolled += new Vector2(0f, notches);
+
         public static void TypeText(string text) { foreach (char c in text) Keyboard.current.SendText(c); }
 
         public static bool Click(GameObject target)
@@ -151,7 +154,7 @@ namespace UnityEngine.InputSystem
             foreach (var key in Keyboard.current.keys.Values) key.Clear();
             foreach (var b in Buttons()) b.Clear();
             var mouse = Mouse.current;
-            mouse.position.value = mouse.delta.value = mouse.moved = Vector2.zero;
+            mouse.position.value = mouse.delta.value = mouse.moved = mouse.scroll.value = mouse.scrolled = Vector2.zero;
             InputAction.enabledActions.Clear();
         }
 
@@ -163,7 +166,8 @@ namespace UnityEngine.InputSystem
             foreach (var b in Buttons()) b.Latch();
             var mouse = Mouse.current;
             mouse.delta.value = mouse.moved;
-            mouse.moved = Vector2.zero;
+            mouse.scroll.value = mouse.scrolled;
+            mouse.moved = mouse.scrolled = Vector2.zero;
             foreach (var action in InputAction.enabledActions.ToArray()) action.Evaluate();
         }
     }

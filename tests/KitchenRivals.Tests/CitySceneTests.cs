@@ -81,6 +81,12 @@ public class CitySceneTests : GameTest
         Hold(1, Key.F);
         Assert.True(Vector3.Dot(MapCamera.forward, (Vector3.zero - MapCamera.position).normalized) > 0.99f);
 
+        // A wheel notch toward the user dollies back along the view by 12% of the distance to the framed point.
+        var framed = MapCamera.position;
+        InputStandIn.Scroll(-1f);
+        Frames(1);
+        Assert.Equal(-0.12f * framed.magnitude, Vector3.Dot(MapCamera.position - framed, MapCamera.forward), 2);
+
         Click("maple-street");
         Assert.Equal("LOCATE ON MAP", Text("focusButton/Label"));
         Click("focusButton");
