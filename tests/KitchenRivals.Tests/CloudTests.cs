@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using KitchenRivals.Cloud;
 using KitchenRivals.Persistence;
@@ -82,6 +83,25 @@ public class CloudTests : GameTest
         ProfileService.Save(ProfileService.Current);
         Assert.Equal(5, Boot().coins);
         Assert.Equal(5, CloudCopy().coins);
+    }
+
+    [Fact]
+    public void ADamagedSaveIsNoSaveSoTheCloudCopyIsAdoptedElseNothingIsOfferedToContinue()
+    {
+        File.WriteAllText(ProfileRepository.FilePath, "{ not a profile");
+        Boot();
+        Assert.False(ProfileService.HasSavedProfile); // what Continue asks
+
+        Launch("device-b");
+        RestaurantProfile other = Boot();
+        (other.restaurantName, other.currentDay, other.coins) = ("Blue Fig", 3, 777);
+        ProfileService.Save(other);
+        Settle();
+
+        Launch("device-a");
+        RestaurantProfile adopted = Boot();
+        Assert.Equal(("Blue Fig", 3, 777), (adopted.restaurantName, adopted.currentDay, adopted.coins));
+        Assert.Equal(777, CloudCopy().coins);
     }
 
     [Fact]

@@ -36,8 +36,9 @@ namespace KitchenRivals.Persistence
         /// <summary>The live profile: loaded from the save, or built new, on first use.</summary>
         public static RestaurantProfile Current => current ??= Repository.LoadOrCreate();
 
-        /// <summary>True when a save file exists.</summary>
-        public static bool HasSavedProfile => File.Exists(ProfileRepository.FilePath);
+        /// <summary>True when a save file exists and passes the save checks.</summary>
+        public static bool HasSavedProfile => File.Exists(ProfileRepository.FilePath)
+            && ProfileRepository.TryLoadJson(File.ReadAllText(ProfileRepository.FilePath), out _);
 
         /// <summary>
         /// Loads the save, or builds a new profile without writing it, so HasSavedProfile stays
