@@ -118,7 +118,10 @@ public static class GameScene
         stoveOn.SetActive(false);
         sizzling.SetActive(false);
         stove.gameObject.AddComponent<StoveCounterVisual>().Set("stoveCounter", stove).Set("stoveGameObject", stoveOn).Set("particlesGameObject", sizzling);
-        stove.gameObject.AddComponent<AudioSource>().playOnAwake = false;
+        var sizzle = stove.gameObject.AddComponent<AudioSource>();
+        sizzle.playOnAwake = false;
+        sizzle.loop = true;
+        sizzle.clip = AudioClip.Create("StoveSizzle", 44100, 1, 44100, false); // a blank placeholder, as the content's clips
         stove.gameObject.AddComponent<StoveCounterSound>().Set("stoveCounter", stove);
         ProgressBar(stove);
 

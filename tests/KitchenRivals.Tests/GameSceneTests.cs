@@ -142,7 +142,7 @@ public class GameSceneTests : GameTest
         Use("MeatPattyUncookedCrate_1");
         Use("StoveCounter_1");
         Assert.True(stoveOn.activeSelf);
-        Assert.Contains("-", Sounds()); // the sizzle loop of the stove (no clip among the content's clip refs)
+        Assert.Contains("StoveSizzle", Sounds()); // the sizzle loop of the stove
         Seconds(3f);
         Assert.InRange(bar.fillAmount, 0.5f, 0.7f);
         Seconds(2.5f);
