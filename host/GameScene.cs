@@ -64,17 +64,19 @@ public static class GameScene
         Scenes.Menu(false, deliveryManager, input);
     }
 
-    /// <summary>The starting kitchen under the layout space: crates along the back, the work counters in front,
-    /// the delivery counter on the dining side. Equipment counters are then moved to the saved layout.</summary>
+    /// <summary>The starting kitchen under the layout space: the crates, the plates and the trash along the back wall,
+    /// a row behind the 11 x 7 layout grid (which knows only catalog equipment, so nothing is placed on them), the
+    /// work counters in front, the delivery counter on the dining side. Equipment counters are then moved to the
+    /// saved layout.</summary>
     public static void Kitchen(Transform layoutSpace)
     {
         var content = Scenes.Content;
-        for (var i = 0; i < content.crates.Count; i++) Counter(content.crates[i], layoutSpace, 1, i, 6);
+        for (var i = 0; i < content.crates.Count; i++) Counter(content.crates[i], layoutSpace, 1, i, 7);
+        Counter(content.platesCounter, layoutSpace, 1, 5, 7);
+        Counter(content.trashCounter, layoutSpace, 1, 6, 7);
         Counter(content.clearCounter, layoutSpace, 1, 0, 2);
         Counter(content.cuttingCounter, layoutSpace, 1, 1, 2);
         Counter(content.stoveCounter, layoutSpace, 1, 2, 2);
-        Counter(content.platesCounter, layoutSpace, 1, 3, 2);
-        Counter(content.trashCounter, layoutSpace, 1, 4, 2);
         Counter(content.clearCounter, layoutSpace, 2, 5, 2);
         Counter(content.deliveryCounter, layoutSpace, 1, 6, 4);
     }

@@ -225,6 +225,13 @@ public class CitySceneTests : GameTest
         Click("Catalog_stove/button");
         ClickCell(2, 2);
         Assert.Contains("overlaps", Text("messageText"));
+        // Nothing goes on the crates, the plates or the trash (cell (x, y) stands at (-4.5 + 1.5x, -8 + 1.5y)).
+        foreach (var name in Scenes.Content.crates.Select(c => c.name).Append("PlatesCounter").Append("TrashCounter"))
+        {
+            var at = Find(name + "_1").transform.position;
+            ClickCell(Mathf.RoundToInt((at.x + 4.5f) / 1.5f), Mathf.RoundToInt((at.z + 8f) / 1.5f));
+            Assert.Contains("must fit inside the kitchen grid", Text("messageText"));
+        }
         ClickCell(8, 1);
         Assert.Equal(2100, Saved().coins);
 

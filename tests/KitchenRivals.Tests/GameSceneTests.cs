@@ -60,13 +60,13 @@ public class GameSceneTests : GameTest
     static string On(string counter) => Counter(counter).GetKitchenObject()?.GetKitchenObjectSO().name;
     static List<string> Sounds() => StandIn.PlayedSounds.Select(s => s.clip != null ? s.clip.name : "-").ToList();
 
-    /// <summary>Walks up to the counter (the work row from the north, the crates from the south, the delivery
+    /// <summary>Walks up to the counter (the work row from the north, the back wall from the south, the delivery
     /// counter from the west), faces it, and presses the key.</summary>
     static void Use(string counter, Key key = Key.E)
     {
         var at = Counter(counter).transform.position;
         var (stand, face) = at.z < -4f ? (new Vector3(at.x, 0f, -3.5f), Key.S)
-            : at.z > 0f ? (new Vector3(at.x, 0f, -0.5f), Key.W) : (new Vector3(at.x - 1.5f, 0f, at.z), Key.D);
+            : at.z > 0f ? (new Vector3(at.x, 0f, at.z - 1.5f), Key.W) : (new Vector3(at.x - 1.5f, 0f, at.z), Key.D);
         Chef.transform.position = stand;
         Hold(1, face);
         Assert.True(Highlighted(counter));
@@ -86,18 +86,19 @@ public class GameSceneTests : GameTest
     public void TheChefIsStoppedByACounterSlidesAlongItAndSelectsTheCounterItFaces()
     {
         Open();
+        Chef.transform.position = new Vector3(-1.5f, 0f, -2f);
         Hold(30, Key.S);
         var z = Chef.transform.position.z;
         Assert.InRange(z, -3.56f, -3.4f);
-        Assert.True(Highlighted("PlatesCounter_1"));
+        Assert.True(Highlighted("StoveCounter_1"));
         Assert.Contains(Sounds(), s => s.StartsWith("Footstep"));
 
-        Hold(13, Key.S, Key.D);
+        Hold(13, Key.S, Key.A);
         Assert.Equal(z, Chef.transform.position.z, 3);
-        Assert.InRange(Chef.transform.position.x, 1.3f, 1.7f);
+        Assert.InRange(Chef.transform.position.x, -3.2f, -2.8f);
         Hold(1, Key.S);
-        Assert.True(Highlighted("TrashCounter_1"));
-        Assert.False(Highlighted("PlatesCounter_1"));
+        Assert.True(Highlighted("CuttingCounter_1"));
+        Assert.False(Highlighted("StoveCounter_1"));
     }
 
     [Fact]
