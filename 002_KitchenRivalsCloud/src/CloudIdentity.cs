@@ -55,7 +55,11 @@ namespace KitchenRivals.Cloud
         {
             // Not thread-safe, but Unity callers run on the main thread, so two callers never race
             // to start separate handshakes.
-            return handshake ?? (handshake = HandshakeAsync());
+            var attempt = handshake ?? HandshakeAsync();
+            // A handshake that failed before it first suspended ran its catch before this line, so
+            // it is not cached here either and the next caller retries.
+            handshake = attempt.IsCompletedSuccessfully && !attempt.Result ? null : attempt;
+            return attempt;
         }
 
         /// <summary>

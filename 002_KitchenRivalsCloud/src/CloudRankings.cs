@@ -45,6 +45,7 @@ namespace KitchenRivals.Cloud
 
         static Task refresh;
         static bool refreshing;
+        static int reads;
 
         /// <summary>
         /// The leaderboard for a star tier; restaurants without stars use the base board.
@@ -128,8 +129,8 @@ namespace KitchenRivals.Cloud
         /// </summary>
         public static Task RefreshAsync(bool force = false)
         {
-            // A forced call starts a new read without cancelling the old one; both write the
-            // shared list, so the read that finishes last wins.
+            // A forced call starts a new read without cancelling the old one; only the newest read
+            // writes the shared list, so an older one finishing last cannot bring stale standings back.
             if (refresh != null && !refresh.IsCompleted && !force)
             {
                 return refresh;
@@ -141,8 +142,9 @@ namespace KitchenRivals.Cloud
 
         static async Task RefreshOnceAsync()
         {
-            // Both reads share one flag, so an older read finishing first clears it while the
-            // forced read is still running.
+            // Only the newest read writes the list and clears the shared flag, so an older read
+            // finishing first leaves it set while the forced read is still running.
+            var read = ++reads;
             refreshing = true;
             try
             {
@@ -157,6 +159,10 @@ namespace KitchenRivals.Cloud
                 var boardId = LeaderboardIdFor(current != null ? current.michelinStars : 0);
                 var options = new GetScoresOptions { Limit = PageLimit, IncludeMetadata = true };
                 var page = await LeaderboardsService.Instance.GetScoresAsync(boardId, options);
+                if (read != reads)
+                {
+                    return;
+                }
 
                 // Cleared only after the page arrives, so a failed read keeps the previous
                 // standings in place.
@@ -174,14 +180,15 @@ namespace KitchenRivals.Cloud
                         }
 
                         var isPlayer = !string.IsNullOrEmpty(myId) && entry.PlayerId == myId;
+                        // The service ranks from 0; standings are shown and saved from 1.
                         if (isPlayer)
                         {
-                            myRank = entry.Rank;
+                            myRank = entry.Rank + 1;
                         }
 
                         entries.Add(new CloudRankingEntry
                         {
-                            rank = entry.Rank,
+                            rank = entry.Rank + 1,
                             playerId = entry.PlayerId,
                             displayName = ReadName(entry.Metadata),
                             rankingScore = Decode(entry.Score),
@@ -205,7 +212,10 @@ namespace KitchenRivals.Cloud
             }
             finally
             {
-                refreshing = false;
+                if (read == reads)
+                {
+                    refreshing = false;
+                }
             }
         }
 

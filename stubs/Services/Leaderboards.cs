@@ -1,6 +1,6 @@
 // Stand-in for Unity Gaming Services Leaderboards (Unity.Services.Leaderboards): scores per board.
 // Each board lives in <KR_SERVICES_DIR>/leaderboards/<boardId>.json, one score per player (the latest
-// submitted). Reads return the entries ranked from 1 by descending score; equal scores keep the order
+// submitted). Reads return the entries ranked from 0 by descending score; equal scores keep the order
 // in which they were first submitted.
 using System.Collections.Generic;
 using System.Linq;
@@ -65,7 +65,7 @@ namespace Unity.Services.Leaderboards
                 page.Results.Add(new LeaderboardEntry
                 {
                     PlayerId = ranked[i].playerId,
-                    Rank = i + 1,
+                    Rank = i,
                     Score = ranked[i].score,
                     Metadata = options != null && options.IncludeMetadata ? ranked[i].metadata : null
                 });
