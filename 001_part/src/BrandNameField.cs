@@ -185,7 +185,8 @@ public class BrandNameField : MonoBehaviour, IPointerClickHandler
 
     private void Backspace()
     {
-        if (value.Length == 0)
+        // A locked field keeps its value even while it still holds focus.
+        if (!IsEditable || value.Length == 0)
         {
             return;
         }

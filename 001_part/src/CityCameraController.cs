@@ -176,6 +176,8 @@ public class CityCameraController : MonoBehaviour
         flightPosition = ClampCameraToBounds(currentMapPivot + mapCameraOffset);
         flightRotation = Quaternion.LookRotation(pivot - flightPosition, Vector3.up);
         pivotDistance = DistanceToPivot();
+        // Eases to the focus even after a manual flight left the steering latch set.
+        steering = false;
     }
 
     /// <summary>Brings the city map camera to the current pivot and aims it there.</summary>

@@ -254,7 +254,7 @@ public class CityManager : MonoBehaviour
         if (locationSpots.Count == 0)
         {
             // Inactive spots are included so buildings disabled in the hierarchy still get set up.
-            CityLocationSpot[] foundSpots = FindObjectsByType<CityLocationSpot>(FindObjectsInactive.Include);
+            CityLocationSpot[] foundSpots = FindObjectsByType<CityLocationSpot>(FindObjectsInactive.Include, FindObjectsSortMode.None);
             locationSpots.AddRange(foundSpots);
         }
 

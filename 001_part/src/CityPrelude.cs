@@ -219,7 +219,7 @@ public sealed class CityPrelude : MonoBehaviour
         {
             // Outside the crossfade window the back layer is forced to zero, so once the incoming
             // panel is fully up the old art cannot bleed through a translucent front.
-            backGroup.alpha = incoming > 0f && incoming < 1f ? 1f - eased : 0f;
+            backGroup.alpha = incoming > 0f && incoming < 1f ? 1f : 0f;
         }
 
         if (front != null)

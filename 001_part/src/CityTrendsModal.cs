@@ -306,9 +306,7 @@ public class CityTrendsModal : MonoBehaviour
 		StringBuilder body = new StringBuilder();
 		body.Append("While this trend holds, every dish on your menu tagged ")
 			.Append(tag.ToUpperInvariant())
-			.Append(" sells at +")
-			.Append(boostPercent)
-			.Append("% demand.");
+			.Append(boostPercent > 0 ? " sells at +" + boostPercent + "% demand." : " sells with no demand bonus.");
 
 		if (totalItems == 0)
 		{

@@ -169,9 +169,9 @@ public sealed class GameBootstrap : MonoBehaviour
     private async Task SyncProfile()
     {
         await CloudProfileSync.ReconcileAsync();
-        // Both values are re-read because reconciliation may change what ProfileService holds.
+        // The profile is re-read because reconciliation may change what ProfileService holds;
+        // HasSavedProfile keeps what LoadProfile captured before this bootstrap wrote anything.
         Profile = ProfileService.Current;
-        HasSavedProfile = ProfileService.HasSavedProfile;
     }
 
     private void WarmRuntime()

@@ -124,7 +124,8 @@ public sealed class KitchenRatTutorial : MonoBehaviour
 
     private void Render(TutorialStepDefinition step)
     {
-        if (panel == null) return;
+        // A component that BindSerializedUI disabled shows nothing and holds no pause.
+        if (panel == null || !enabled) return;
         // With the tutorial off, no step, or no copy for the step id, the panel hides and the
         // pause is released rather than showing a blank panel.
         if (!progress.IsEnabled || step == null)

@@ -15,7 +15,7 @@ public sealed class MainMenuShortcut : MonoBehaviour
         }
 
         // Only active services are found; a disabled one already saved from its OnDisable.
-        foreach (var settings in FindObjectsByType<AudioMixerService>(FindObjectsInactive.Exclude))
+        foreach (var settings in FindObjectsByType<AudioMixerService>(FindObjectsInactive.Exclude, FindObjectsSortMode.None))
         {
             settings.Save();
         }

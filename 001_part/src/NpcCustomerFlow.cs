@@ -866,7 +866,7 @@ public sealed class NpcCustomerFlow : MonoBehaviour
     private static DeliveryCounter FindCounter()
     {
         foreach (DeliveryCounter candidate in
-                 FindObjectsByType<DeliveryCounter>(FindObjectsInactive.Include))
+                 FindObjectsByType<DeliveryCounter>(FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
             if (candidate != null && candidate.gameObject.activeInHierarchy)
                 return candidate;

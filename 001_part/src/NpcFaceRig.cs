@@ -230,6 +230,7 @@ public sealed class NpcFaceRig : MonoBehaviour
     {
         // Only null slots are filled, so references assigned in the inspector always win over name
         // lookup.
+        var before = Parts();
         if (eyeLeft == null) eyeLeft = Find("Eye_L");
         if (eyeRight == null) eyeRight = Find("Eye_R");
         if (browLeft == null) browLeft = Find("Brow_L");
@@ -237,6 +238,18 @@ public sealed class NpcFaceRig : MonoBehaviour
         if (mouthLeft == null) mouthLeft = Find("Mouth_L");
         if (mouthCenter == null) mouthCenter = Find("Mouth_C");
         if (mouthRight == null) mouthRight = Find("Mouth_R");
+        // A part found after the rest pose was captured takes its current pose as its rest, so
+        // Apply does not move it to the rig origin.
+        var parts = Parts();
+        for (int i = 0; hasRest && restPositions != null && restPositions.Length == PartCount && i < PartCount; i++)
+        {
+            if (before[i] == null && parts[i] != null)
+            {
+                restPositions[i] = parts[i].localPosition;
+                restScales[i] = parts[i].localScale;
+                restEulers[i] = parts[i].localEulerAngles;
+            }
+        }
     }
 
     private Transform Find(string name)
@@ -272,8 +285,8 @@ public sealed class NpcFaceRig : MonoBehaviour
         var parts = Parts();
         for (int i = 0; i < PartCount; i++)
         {
-            // A missing part keeps a unit scale so multiplicative deltas stay neutral if it
-            // appears later without a recapture.
+            // A missing part keeps a unit scale until ResolveMissingParts captures its rest when it
+            // appears.
             if (parts[i] == null)
             {
                 restScales[i] = Vector3.one;

@@ -134,10 +134,10 @@ public sealed class NpcVisualRig : MonoBehaviour
             bodyBlock = new MaterialPropertyBlock();
         }
 
-        bodyRenderer.GetPropertyBlock(bodyBlock);
+        // Started empty rather than read back from the renderer, so a look without a pattern or a
+        // logo does not keep the ones an earlier look set.
+        bodyBlock.Clear();
         bodyBlock.SetColor(BaseColorId, value.uniformColor);
-        // A null pattern leaves whatever texture the block already held, so switching looks does
-        // not clear an earlier pattern.
         if (value.clothPattern != null)
         {
             bodyBlock.SetTexture(ClothTextureId, value.clothPattern);
@@ -146,8 +146,7 @@ public sealed class NpcVisualRig : MonoBehaviour
         // its default texture.
         bodyBlock.SetVector(ClothTilingId, value.clothTiling);
         bodyBlock.SetVector(ClothOffsetId, value.clothOffset);
-        // Logo parameters are written only with a logo; a previous logo and its placement stay on
-        // the block otherwise.
+        // Logo parameters are written only with a logo.
         if (value.chestLogo != null)
         {
             bodyBlock.SetTexture(LogoTextureId, value.chestLogo);

@@ -489,7 +489,7 @@ public sealed class RestaurantLayoutManager : MonoBehaviour
     {
         BaseCounter[] sceneCounters = layoutSpace != null
             ? layoutSpace.GetComponentsInChildren<BaseCounter>(true)
-            : UnityEngine.Object.FindObjectsByType<BaseCounter>(FindObjectsInactive.Include);
+            : UnityEngine.Object.FindObjectsByType<BaseCounter>(FindObjectsInactive.Include, FindObjectsSortMode.None);
         Array.Sort(sceneCounters, delegate (BaseCounter left, BaseCounter right)
         {
             return string.Compare(
@@ -704,6 +704,11 @@ public sealed class RestaurantLayoutManager : MonoBehaviour
         Bounds bounds = new Bounds(counter.transform.position, Vector3.zero);
         foreach (Collider collider in counter.GetComponentsInChildren<Collider>(true))
         {
+            // A disabled or inactive collider's bounds are empty at the world origin.
+            if (!collider.enabled || !collider.gameObject.activeInHierarchy)
+            {
+                continue;
+            }
             if (!found)
             {
                 bounds = collider.bounds;

@@ -368,10 +368,11 @@ public sealed class RestaurantNavGrid
         bounds = new Bounds(source.transform.position, Vector3.zero);
         bool has = false;
 
-        // Includes inactive children; trigger colliders are skipped.
+        // Trigger colliders are skipped, and so are disabled or inactive ones, whose bounds are
+        // empty at the world origin.
         foreach (Collider collider in source.GetComponentsInChildren<Collider>(true))
         {
-            if (collider == null || collider.isTrigger)
+            if (collider == null || collider.isTrigger || !collider.enabled || !collider.gameObject.activeInHierarchy)
             {
                 continue;
             }

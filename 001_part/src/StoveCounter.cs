@@ -196,6 +196,11 @@ public class StoveCounter : BaseCounter, IHasProgress
                         currentfryingState = FryState.Fried;
                         burningTime = 0f;
 
+                        OnCurrentFryingStateChange?.Invoke(this, new OnCurrentFryingStateChangeArgs
+                        {
+                            fryState = currentfryingState
+                        });
+
                         // This must run after the spawn so the burning recipe is matched against
                         // the fried output, not the raw input.
                         stoveBurningRecipeSO = GetStoveBurningRecipeSOWithInput(GetKitchenObject().GetKitchenObjectSO());

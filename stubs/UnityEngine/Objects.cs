@@ -51,8 +51,7 @@ namespace UnityEngine
         /// <summary>Deferred to the end of the current (or next) frame.</summary>
         public static void Destroy(Object obj) { if (obj) Engine.DestroyLater(obj); }
 
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsByType<T>(findObjectsInactive);
+        public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include).ToArray();
         public static T FindAnyObjectByType<T>() where T : Object => Engine.Find<T>(false).FirstOrDefault();
         public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object => Engine.Find<T>(findObjectsInactive == FindObjectsInactive.Include).FirstOrDefault();
     }

@@ -6,6 +6,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool isTrigger { get; }
+        public bool enabled { get; set; } = true;
         /// <summary>World bounds; the base collider is a unit box under its transform.</summary>
         public virtual Bounds bounds => Geometry.WorldBox(transform, Vector3.zero, Vector3.one);
     }
@@ -25,7 +26,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        static Collider[] Colliders() => Engine.Find<Collider>(false).ToArray();
+        static Collider[] Colliders() => Engine.Find<Collider>(false).Where(c => c.enabled).ToArray();
 
         /// <summary>Nearest box in front of the origin; boxes the ray starts inside are not hit (as in Unity).</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity)

@@ -174,8 +174,10 @@ public class CitySceneTests : GameTest
         Click("Tab_STAFF");
         Click("StaffCard/actionButton");
         var hired = Assert.Single(Saved().employees).assignedRole;
+        Assert.EndsWith(" hired as Chef.", Text("StaffManagement/panel/messageText"));
         Click("StaffCard/actionButton");
         Assert.NotEqual(hired, Saved().employees[0].assignedRole);
+        Assert.StartsWith("Now working as ", Text("StaffManagement/panel/messageText"));
         Assert.Equal("Staff capacity reached", Text("StaffCard_1/statusText"));
 
         Click("Tab_PROPERTIES");

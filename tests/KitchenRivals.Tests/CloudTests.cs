@@ -74,6 +74,7 @@ public class CloudTests : GameTest
         Assert.False(ProfileService.HasSavedProfile);
         RestaurantProfile adopted = Boot();
         Assert.Equal(777, adopted.coins);
+        Assert.False(UnityEngine.Object.FindAnyObjectByType<GameBootstrap>().HasSavedProfile); // none before the splash ran
         Assert.Equal("Blue Fig", ProfileService.Repository.LoadOrCreate().DisplayName);
 
         // A device with a save of its own keeps it and overwrites the cloud copy (from another session,

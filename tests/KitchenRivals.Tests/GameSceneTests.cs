@@ -178,7 +178,7 @@ public class GameSceneTests : GameTest
         RunUntil(() => Manager.GetWaitingOrderPresentations().Count > 0, 20f);
         StandIn.Frame();
         var order = Manager.GetWaitingOrderPresentations()[0];
-        var customer = UnityEngine.Object.FindObjectsByType<NpcAgent>(FindObjectsInactive.Exclude).Single(a => a.HasOrdered);
+        var customer = UnityEngine.Object.FindObjectsByType<NpcAgent>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Single(a => a.HasOrdered);
         var counter = Counter("DeliveryCounter_1").transform.position;
         Assert.InRange(Vector3.Distance(customer.transform.position, counter), 1.5f, 3.5f);
         Assert.Contains(Texts("recipeNameText"), t => t.Contains(order.recipe.recipeName) && t.Contains(order.customerName));
@@ -199,8 +199,8 @@ public class GameSceneTests : GameTest
     public void CustomersQueueOneBehindAnotherAlongTheLine()
     {
         Open();
-        RunUntil(() => UnityEngine.Object.FindObjectsByType<NpcAgent>(FindObjectsInactive.Exclude).Length >= 3, 30f);
-        var spots = UnityEngine.Object.FindObjectsByType<NpcAgent>(FindObjectsInactive.Exclude).Select(a => a.Target).ToArray();
+        RunUntil(() => UnityEngine.Object.FindObjectsByType<NpcAgent>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Length >= 3, 30f);
+        var spots = UnityEngine.Object.FindObjectsByType<NpcAgent>(FindObjectsInactive.Exclude, FindObjectsSortMode.None).Select(a => a.Target).ToArray();
         var counter = Counter("DeliveryCounter_1").transform.position;
         Assert.Equal(3, spots.Distinct().Count());
         Assert.All(spots, spot => Assert.InRange(spot.x - counter.x, 1.5f, 6f));
@@ -346,7 +346,7 @@ public class GameSceneTests : GameTest
     {
         Open();
         Seconds(6f);
-        var crowd = UnityEngine.Object.FindObjectsByType<NpcAmbientWalker>(FindObjectsInactive.Exclude);
+        var crowd = UnityEngine.Object.FindObjectsByType<NpcAmbientWalker>(FindObjectsInactive.Exclude, FindObjectsSortMode.None);
         Assert.Equal(3, crowd.Length);
         var before = crowd.Select(walker => walker.transform.position).ToArray();
         Seconds(8f);
