@@ -426,6 +426,9 @@ public class CityCameraController : MonoBehaviour
         float limit = Mathf.Sin(Mathf.Clamp(pitchLimit, 1f, 89f) * Mathf.Deg2Rad);
         float sine = Mathf.Clamp(toward.y, -limit, limit);
         var horizontal = new Vector3(toward.x, 0f, toward.z);
+        // A pitch step past straight down or up turns the view upside down and its heading
+        // backwards; the heading is taken the right way round.
+        if ((rotation * Vector3.up).y < 0f) horizontal = -horizontal;
         if (horizontal.sqrMagnitude < 1e-6f)
         {
             var up = rotation * Vector3.up;

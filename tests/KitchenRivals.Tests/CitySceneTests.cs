@@ -78,6 +78,15 @@ public class CitySceneTests : GameTest
         Frames(1);
         Assert.True(Vector3.Dot(MapCamera.position - start, MapCamera.forward) > 10f);
 
+        // A look down that overshoots the pitch limit in one frame stops at the limit, still facing ahead.
+        var ahead = MapCamera.forward;
+        InputStandIn.SetMousePosition(new Vector2(960f, 540f));
+        InputStandIn.SetMouseButton(1, true);
+        Frames(1);
+        for (var y = 440f; y >= 40f; y -= 100f) { InputStandIn.SetMousePosition(new Vector2(960f, y)); Frames(1); }
+        InputStandIn.SetMouseButton(1, false);
+        Assert.True(MapCamera.forward.y < -0.98f && Vector3.Dot(MapCamera.forward, ahead) > 0f);
+
         Hold(1, Key.F);
         Assert.True(Vector3.Dot(MapCamera.forward, (Vector3.zero - MapCamera.position).normalized) > 0.99f);
 
