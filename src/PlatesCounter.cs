@@ -12,7 +12,7 @@ public class PlatesCounter : BaseCounter
 
     [SerializeField] private KitchenObjectSO plateKitchenObjectSO;
     private float spawnPlatesTimer = 0f;
-    private int platesSpawnedAmmount = 0;
+    private int platesSpawnedAmount = 0;
 
     private void Update()
     {
@@ -26,9 +26,9 @@ public class PlatesCounter : BaseCounter
 
             // The count caps at platesSpawnedAmountMax; visuals listening to OnPlateSpawn never
             // see more plates than that.
-            if (platesSpawnedAmmount < platesSpawnedAmountMax) 
+            if (platesSpawnedAmount < platesSpawnedAmountMax) 
             { 
-                platesSpawnedAmmount++;
+                platesSpawnedAmount++;
                 OnPlateSpawn?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -39,10 +39,10 @@ public class PlatesCounter : BaseCounter
         // A player already holding something gets no plate, and the stock is unchanged.
         if (!player.HasKitchenObject()) 
         {
-            if (platesSpawnedAmmount > 0) 
+            if (platesSpawnedAmount > 0) 
             {
                 // Decrement before spawning so listeners to OnPlateFetched see the reduced count.
-                platesSpawnedAmmount--;
+                platesSpawnedAmount--;
 
                 KitchenObject.SpawnKitchenObject(plateKitchenObjectSO, player);
 

@@ -19,10 +19,10 @@ public class PlatesCounterVisual : MonoBehaviour
     private void Start()
     {
         plateCounter.OnPlateSpawn += PlateCounter_OnPlateSpawn;
-        plateCounter.OnPlateFetched += PlateCounter_OnPlateHetched ;
+        plateCounter.OnPlateFetched += PlateCounter_OnPlateFetched ;
     }
 
-    private void PlateCounter_OnPlateHetched(object sender, EventArgs e)
+    private void PlateCounter_OnPlateFetched(object sender, EventArgs e)
     {
         // Removes the most recently spawned visual, the top of the stack. With an empty list the
         // index is -1 and this throws.

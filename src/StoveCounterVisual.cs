@@ -9,10 +9,10 @@ public class StoveCounterVisual : MonoBehaviour
 
     private void Start()
     {
-        stoveCounter.OnCurrentFryingStateChange += StoveCounter_OnCurrentFruingStateChanged;
+        stoveCounter.OnCurrentFryingStateChange += StoveCounter_OnCurrentFryingStateChanged;
     }
 
-    private void StoveCounter_OnCurrentFruingStateChanged(object sender, StoveCounter.OnCurrentFryingStateChangeArgs e)
+    private void StoveCounter_OnCurrentFryingStateChanged(object sender, StoveCounter.OnCurrentFryingStateChangeArgs e)
     {
         // Any state other than Idle counts as cooking, so the stove glow and the particles always
         // show and hide together.
