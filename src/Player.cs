@@ -34,8 +34,8 @@ public class Player : MonoBehaviour , IKitchenObjectParent
 
     private KitchenObject kitchenObject;
     private bool isWalking;
-    private Vector3 lastInteractDirectionDir; // Remembers last interaction direction
-    private BaseCounter selectedClearCounter;
+    private Vector3 lastInteractDirection; // Remembers last interaction direction
+    private BaseCounter selectedCounter;
 
 
     private void Start()
@@ -64,9 +64,9 @@ public class Player : MonoBehaviour , IKitchenObjectParent
             return;
         }
 
-        if (selectedClearCounter != null)
+        if (selectedCounter != null)
         {
-            selectedClearCounter.Interact(this);
+            selectedCounter.Interact(this);
         }
     }
 
@@ -77,9 +77,9 @@ public class Player : MonoBehaviour , IKitchenObjectParent
             return;
         }
 
-        if (selectedClearCounter != null)
+        if (selectedCounter != null)
         {
-            selectedClearCounter.InteractAlternative(this);
+            selectedCounter.InteractAlternative(this);
         }
     }
 
@@ -186,15 +186,15 @@ public class Player : MonoBehaviour , IKitchenObjectParent
         // the same counter.
         if (moveDir != Vector3.zero)
         {
-            lastInteractDirectionDir = moveDir;
+            lastInteractDirection = moveDir;
         }
 
-        if (Physics.Raycast(transform.position, lastInteractDirectionDir, out RaycastHit raycastHit, interactionDistance))
+        if (Physics.Raycast(transform.position, lastInteractDirection, out RaycastHit raycastHit, interactionDistance))
         {
             if (raycastHit.transform.TryGetComponent(out BaseCounter baseCounter))
             {
                 // Has objects
-                if (baseCounter != selectedClearCounter)
+                if (baseCounter != selectedCounter)
                 {
                     SetSelectedCounter(baseCounter);
                 }
@@ -222,11 +222,11 @@ public class Player : MonoBehaviour , IKitchenObjectParent
 
     private void SetSelectedCounter(BaseCounter selectedCounter)
     {
-        this.selectedClearCounter = selectedCounter;
+        this.selectedCounter = selectedCounter;
 
         OnSelectedCounterChanged?.Invoke(this, new OnSelectedcounterChangedEventArgs
         {
-            selectedClearCounter = selectedClearCounter
+            selectedClearCounter = selectedCounter
         });
     }
 
