@@ -26,12 +26,11 @@ public class PlateIconUIVisual : MonoBehaviour
     /// </summary>
     private void UpdateVisual()
     {
-        // The collection is this component's own transform; inside the body the name refers to
-        // each child.
-        foreach(Transform transform in transform)
+        // The collection is this component's own transform; the loop visits each child.
+        foreach(Transform child in transform)
         {
-            if (transform == iconTemplate) continue;
-            Destroy(transform.gameObject);
+            if (child == iconTemplate) continue;
+            Destroy(child.gameObject);
         }
 
         foreach(KitchenObjectSO kitchenObjectSO in plateKitchenObject.GetKitchenObjectSOsList())
