@@ -36,8 +36,7 @@ internal sealed class ProfilePersistenceService
 
     public void DisableTutorial()
     {
-        var profile = Profile;
-        profile.settings ??= new GameSettingsState();
+        Profile.settings ??= new GameSettingsState();
         Profile.settings.tutorialEnabled = false;
         Save();
     }
