@@ -127,9 +127,9 @@ internal sealed class OrderService
         if (waitingRecipeSOList.Count + pendingCustomers >= maximumActiveOrders) return false;
 
         var candidates = new List<CustomerArchetype>();
-        foreach (var byTrend in trends.Customers)
+        foreach (var candidate in trends.Customers)
         {
-            if (HasOrderableFavourite(byTrend)) candidates.Add(byTrend);
+            if (HasOrderableFavourite(candidate)) candidates.Add(candidate);
         }
         if (candidates.Count == 0) return false;
         // The pending slot taken here must be released by RequestForCustomer or
