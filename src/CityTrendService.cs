@@ -109,13 +109,13 @@ internal sealed class CityTrendService
         }
 
         List<RecipeSO> favRecipes = new List<RecipeSO>();
-        List<CustomerEvaluation> favRankings = new List<CustomerEvaluation>();
+        List<CustomerEvaluation> favEvaluations = new List<CustomerEvaluation>();
         for (int i = 0; i < recipes.Count; i++)
         {
             if (customer.preferredRecipeIds.Contains(recipes[i].StableId))
             {
                 favRecipes.Add(recipes[i]);
-                favRankings.Add(evaluations[i]);
+                favEvaluations.Add(evaluations[i]);
             }
         }
 
@@ -127,7 +127,7 @@ internal sealed class CityTrendService
         recipes.Clear();
         recipes.AddRange(favRecipes);
         evaluations.Clear();
-        evaluations.AddRange(favRankings);
+        evaluations.AddRange(favEvaluations);
         return true;
     }
 
