@@ -207,20 +207,20 @@ public class CityManager : MonoBehaviour
             }
             else
             {
-                menuPricingButton.onClick.AddListener(() => OpenModal(menuModal));
+                menuPricingButton.onClick.AddListener(() => ToggleModal(menuModal));
             }
         }
         
         if (staffButton != null)
         {
             staffButton.onClick.RemoveAllListeners();
-            staffButton.onClick.AddListener(() => OpenModal(staffModal));
+            staffButton.onClick.AddListener(() => ToggleModal(staffModal));
         }
 
         if (upgradesButton != null)
         {
             upgradesButton.onClick.RemoveAllListeners();
-            upgradesButton.onClick.AddListener(() => OpenModal(upgradesModal));
+            upgradesButton.onClick.AddListener(() => ToggleModal(upgradesModal));
         }
 
         if (editLayoutButton != null)
@@ -238,7 +238,7 @@ public class CityManager : MonoBehaviour
             }
             else
             {
-                trendsRivalsButton.onClick.AddListener(() => OpenModal(trendsRivalsModal));
+                trendsRivalsButton.onClick.AddListener(() => ToggleModal(trendsRivalsModal));
             }
         }
     }
@@ -653,7 +653,7 @@ public class CityManager : MonoBehaviour
         NotifyTip("management-opened");
     }
 
-    private void OpenModal(GameObject modal)
+    private void ToggleModal(GameObject modal)
     {
         // Each press flips the modal, so the same button both opens and closes it.
         if (modal != null) modal.SetActive(!modal.activeSelf);
