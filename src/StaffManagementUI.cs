@@ -641,7 +641,7 @@ public sealed class StaffManagementUI : MonoBehaviour
                 "\n" + location.districtDescription);
 
             // This runs after ShowRow, which resets the background to the default row color.
-            if (isOwned) ((UnityEngine.UI.Graphic)slot.background).color = OwnedRowColor;
+            if (isOwned) slot.background.color = OwnedRowColor;
 
             // Without a city manager the rows stay informational rather than offering actions
             // that could not be carried out.
