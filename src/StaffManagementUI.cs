@@ -475,12 +475,12 @@ public sealed class StaffManagementUI : MonoBehaviour
         }
 
         var profile = facade.Profile;
-        var capacity = ConfigurePagination(entries.Count, rowSlots.Length);
+        var start = ConfigurePagination(entries.Count, rowSlots.Length);
         // The loop is bounded by both the slot count and the remaining entries, so the last page
-        // may leave slots hidden. Here capacity holds the page's first index.
-        for (var row = 0; row < rowSlots.Length && capacity + row < entries.Count; row++)
+        // may leave slots hidden. Here start holds the page's first index.
+        for (var row = 0; row < rowSlots.Length && start + row < entries.Count; row++)
         {
-            var entry = entries[capacity + row];
+            var entry = entries[start + row];
             var slot = ShowRow(row,
                 entry.recipe != null ? entry.recipe.recipeName.ToUpperInvariant() : entry.recipeId,
                 (entry.unlocked ? (entry.enabled ? "ON MENU" : "OFF MENU") : "LOCKED") +
@@ -587,11 +587,11 @@ public sealed class StaffManagementUI : MonoBehaviour
             {
                 // Hiring is clickable only when the candidate is affordable and the roster is not
                 // full.
-                var enabled = candidate.affordable && !atCapacity;
+                var canHire = candidate.affordable && !atCapacity;
                 BindAction(card.actionButton, card.actionLabel,
                     atCapacity ? "ROSTER FULL" : "HIRE " + candidate.hiringCost,
-                    enabled,
-                    enabled ? new Color(0.94f, 0.31f, 0.12f) : new Color(0.23f, 0.24f, 0.27f),
+                    canHire,
+                    canHire ? new Color(0.94f, 0.31f, 0.12f) : new Color(0.23f, 0.24f, 0.27f),
                     () =>
                     {
                         var result = facade.HireEmployee(candidate.definitionId);
@@ -619,10 +619,10 @@ public sealed class StaffManagementUI : MonoBehaviour
 
         var profile = facade.Profile;
         var city = CityManagerRef;
-        var visible = ConfigurePagination(locations.Count, rowSlots.Length);
-        for (var row = 0; row < rowSlots.Length && visible + row < locations.Count; row++)
+        var start = ConfigurePagination(locations.Count, rowSlots.Length);
+        for (var row = 0; row < rowSlots.Length && start + row < locations.Count; row++)
         {
-            var location = locations[visible + row];
+            var location = locations[start + row];
             // A null catalog entry leaves its slot hidden.
             if (location == null) continue;
 
@@ -699,10 +699,10 @@ public sealed class StaffManagementUI : MonoBehaviour
             return;
         }
 
-        var capacity = ConfigurePagination(upgrades.Count, rowSlots.Length);
-        for (var row = 0; row < rowSlots.Length && capacity + row < upgrades.Count; row++)
+        var start = ConfigurePagination(upgrades.Count, rowSlots.Length);
+        for (var row = 0; row < rowSlots.Length && start + row < upgrades.Count; row++)
         {
-            var upgrade = upgrades[capacity + row];
+            var upgrade = upgrades[start + row];
             var slot = ShowRow(row, upgrade.displayName.ToUpperInvariant(),
                 "+" + upgrade.culinaryBonus.ToString("0.00") + " prestige  •  +" +
                 upgrade.citizenBonus.ToString("0.00") + " appeal  •  " +
