@@ -509,8 +509,8 @@ public sealed class NpcCustomerFlow : MonoBehaviour
             {
                 // Twenty-four directions put candidates 15° apart (2π/24 radians) around each
                 // ring.
-                float degrees = index * Mathf.PI * 2f / directions;
-                var ring = new Vector3(Mathf.Cos(degrees), 0f, Mathf.Sin(degrees));
+                float radians = index * Mathf.PI * 2f / directions;
+                var ring = new Vector3(Mathf.Cos(radians), 0f, Mathf.Sin(radians));
                 Vector3 candidate = counterWorld + ring * radius;
                 if (!TryReachableQueuePoint(candidate, out Vector3 start))
                     continue;
