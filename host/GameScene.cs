@@ -41,7 +41,7 @@ public static class GameScene
 
         var player = SceneKit.Add<Player>("Player").Set("gameInput", input);
         player.transform.position = new Vector3(0f, 0f, -2f);
-        player.GetKitchenObjectFollowTranform().localPosition = new Vector3(0f, 1.4f, 0.8f);
+        player.GetKitchenObjectFollowTransform().localPosition = new Vector3(0f, 1.4f, 0.8f);
         player.gameObject.AddComponent<PlayerSound>();
         player.gameObject.AddComponent<PlayerUniformBranding>().Set("bodyRenderer", SceneKit.Make("Body", player.transform).AddComponent<MeshRenderer>());
         SceneKit.Make("PlayerVisual", player.transform).AddComponent<PlayerAnimator>().Set("player", player);
@@ -129,7 +129,7 @@ public static class GameScene
 
         var plates = content.platesCounter;
         SceneKit.Make("PlatesCounter_Visual", plates.transform).AddComponent<PlatesCounterVisual>()
-            .Set("plateCounter", plates).Set("counterSpawningPoint", plates.GetKitchenObjectFollowTranform())
+            .Set("plateCounter", plates).Set("counterSpawningPoint", plates.GetKitchenObjectFollowTransform())
             .Set("platesVisualPrefab", StandIn.NewPrefab("PlateVisual").transform);
 
         var plate = content.plate.prefab.GetComponent<PlateKitchenObject>();

@@ -26,7 +26,7 @@ public class BaseCounter : MonoBehaviour, IKitchenObjectParent
     /// <summary>
     /// Held objects attach to this point.
     /// </summary>
-    public Transform GetKitchenObjectFollowTranform()
+    public Transform GetKitchenObjectFollowTransform()
     {
         return spownIngIngredientsPoint;
     }

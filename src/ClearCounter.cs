@@ -30,14 +30,14 @@ public class ClearCounter : BaseCounter
                 // rejects the ingredient, nothing happens.
                 if (player.GetKitchenObject().TryGetPlate(out PlateKitchenObject plate))
                 {
-                    if (plate.TryAddInggredient(GetKitchenObject().GetKitchenObjectSO()))
+                    if (plate.TryAddIngredient(GetKitchenObject().GetKitchenObjectSO()))
                     {
                         GetKitchenObject().DestroySelf();
                     }
                 }
                 else if (GetKitchenObject().TryGetPlate(out plate))
                 {
-                    if (plate.TryAddInggredient(player.GetKitchenObject().GetKitchenObjectSO()))
+                    if (plate.TryAddIngredient(player.GetKitchenObject().GetKitchenObjectSO()))
                     {
                         player.GetKitchenObject().DestroySelf();
                     }

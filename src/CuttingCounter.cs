@@ -47,7 +47,7 @@ public class CuttingCounter : BaseCounter, IHasProgress
             {
                 if (player.GetKitchenObject().TryGetPlate(out PlateKitchenObject plate))
                 {
-                    if (plate.TryAddInggredient(GetKitchenObject().GetKitchenObjectSO()))
+                    if (plate.TryAddIngredient(GetKitchenObject().GetKitchenObjectSO()))
                     {
                         GetKitchenObject().DestroySelf();
                     }

@@ -4,7 +4,7 @@ using UnityEngine;
 public interface IKitchenObjectParent
 {
     /// <summary>The anchor a held object is parented to.</summary>
-    Transform GetKitchenObjectFollowTranform();
+    Transform GetKitchenObjectFollowTransform();
 
     void SetKitchenObject(KitchenObject kitchenObject);
 

@@ -35,7 +35,7 @@ public class KitchenObject : MonoBehaviour {
 
         // Reparenting to the follow transform and zeroing local position snaps the item onto that
         // anchor.
-        transform.parent = kitchenObjectParent.GetKitchenObjectFollowTranform();
+        transform.parent = kitchenObjectParent.GetKitchenObjectFollowTransform();
         transform.localPosition = Vector3.zero;
     }
 

@@ -19,7 +19,7 @@ public class PlateKitchenObject : KitchenObject
     /// Accepts only ingredients on this plate's valid list, and each at most once;
     /// OnIngredientAdded fires only on success.
     /// </summary>
-    public bool TryAddInggredient(KitchenObjectSO kitchenObjectSO) 
+    public bool TryAddIngredient(KitchenObjectSO kitchenObjectSO) 
     {
         if (!validKitchenSOsList.Contains(kitchenObjectSO)) 
         {

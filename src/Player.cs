@@ -230,7 +230,7 @@ public class Player : MonoBehaviour , IKitchenObjectParent
         });
     }
 
-    public Transform GetKitchenObjectFollowTranform()
+    public Transform GetKitchenObjectFollowTransform()
     {
         return kitchenObjectHolder;
     }

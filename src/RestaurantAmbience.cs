@@ -198,7 +198,7 @@ public sealed class RestaurantAmbience : MonoBehaviour
         if (player == null)
             return;
 
-        Transform anchor = player.GetKitchenObjectFollowTranform();
+        Transform anchor = player.GetKitchenObjectFollowTransform();
         if (anchor == null)
             return;
 

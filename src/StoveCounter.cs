@@ -90,7 +90,7 @@ public class StoveCounter : BaseCounter, IHasProgress
                 // accepts it. Otherwise nothing changes.
                 if (player.GetKitchenObject().TryGetPlate(out PlateKitchenObject plateKitchenObject))
                 {
-                    if (plateKitchenObject.TryAddInggredient(GetKitchenObject().GetKitchenObjectSO()))
+                    if (plateKitchenObject.TryAddIngredient(GetKitchenObject().GetKitchenObjectSO()))
                     {
                         GetKitchenObject().DestroySelf();
                         currentfryingState = FryState.Idle;

@@ -39,7 +39,7 @@ public class DayRulesTests : GameTest
     void Serve(params string[] ingredients)
     {
         KitchenObject.SpawnKitchenObject(content.plate, chef).TryGetPlate(out PlateKitchenObject plate);
-        foreach (string ingredient in ingredients) plate.TryAddInggredient(content.kitchenObjects[ingredient]);
+        foreach (string ingredient in ingredients) plate.TryAddIngredient(content.kitchenObjects[ingredient]);
         counter.Interact(chef);
         StandIn.Frame();
     }

@@ -76,7 +76,7 @@ public class GameSceneTests : GameTest
     static PlateKitchenObject PlateFor(RecipeSO recipe)
     {
         var plate = (PlateKitchenObject)KitchenObject.SpawnKitchenObject(Scenes.Content.plate, Chef);
-        foreach (var ingredient in recipe.kitchenObjectSOList) Assert.True(plate.TryAddInggredient(ingredient));
+        foreach (var ingredient in recipe.kitchenObjectSOList) Assert.True(plate.TryAddIngredient(ingredient));
         return plate;
     }
 
