@@ -127,7 +127,7 @@ public class BrandingModal : MonoBehaviour
         BuildSwatches();
         BuildLogoChips();
 
-        if (cityLabel != null) cityLabel.text = "Marisol".ToUpperInvariant();
+        if (cityLabel != null) cityLabel.text = CityManager.CityName.ToUpperInvariant();
 
         // The default name is shown blank in the field rather than as a value.
         bool firstTime = working.DisplayName == "My Restaurant";

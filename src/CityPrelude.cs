@@ -327,7 +327,7 @@ public sealed class CityPrelude : MonoBehaviour
 
         if (pageTitle != null)
         {
-            pageTitle.text = "Marisol".ToUpperInvariant();
+            pageTitle.text = CityManager.CityName.ToUpperInvariant();
         }
 
         if (stepLabel != null)
