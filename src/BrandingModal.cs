@@ -45,7 +45,7 @@ public class BrandingModal : MonoBehaviour
 
     private readonly List<Swatch> swatches = new List<Swatch>();
     private readonly List<LogoChip> logoChips = new List<LogoChip>();
-    private string selectedKey = "flame";
+    private string selectedColorKey = "flame";
     private string selectedLogoKey = "logo2";
 
     private static readonly Color Well = new Color(0.118f, 0.176f, 0.251f, 1f); // navy-deep #1E2D40
@@ -186,7 +186,7 @@ public class BrandingModal : MonoBehaviour
             : safeName;
         // Keys are normalized again at write time so nothing unnormalized reaches the committed
         // profile.
-        target.branding.colorKey = RestaurantBranding.NormalizeKey(selectedKey);
+        target.branding.colorKey = RestaurantBranding.NormalizeKey(selectedColorKey);
         target.branding.logoKey = RestaurantBranding.NormalizeLogoKey(selectedLogoKey);
 
         cityManager.CommitProfile(target);
@@ -213,7 +213,7 @@ public class BrandingModal : MonoBehaviour
 
     public void SelectColor(string colorKey)
     {
-        selectedKey = RestaurantBranding.NormalizeKey(colorKey);
+        selectedColorKey = RestaurantBranding.NormalizeKey(colorKey);
         ApplyPreview();
     }
 
@@ -228,7 +228,7 @@ public class BrandingModal : MonoBehaviour
 
     private void ApplyPreview()
     {
-        Color swatch = RestaurantBranding.Color(selectedKey);
+        Color swatch = RestaurantBranding.Color(selectedColorKey);
         string shown = PreviewName();
 
         if (previewPlate != null) previewPlate.color = swatch;
@@ -247,9 +247,9 @@ public class BrandingModal : MonoBehaviour
 
         for (int i = 0; i < swatches.Count; i++)
         {
-            // Exactly one ring per row shows, by exact key match; this relies on selectedKey
+            // Exactly one ring per row shows, by exact key match; this relies on selectedColorKey
             // already being normalized to a palette key.
-            if (swatches[i].Ring != null) swatches[i].Ring.enabled = swatches[i].Key == selectedKey;
+            if (swatches[i].Ring != null) swatches[i].Ring.enabled = swatches[i].Key == selectedColorKey;
         }
         for (int i = 0; i < logoChips.Count; i++)
         {
