@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// <summary>
 /// A short comic that runs in the tutorial's slot, ahead of the city, when the player has not chosen a restaurant yet. Each
 /// story step is one illustrated panel with its caption painted over the art, so the story reads as a comic rather than as
-/// prose on a dark card. The sequence is the existing "welcome" tutorial (ADR-0012), reused rather than re-written: "Next"
+/// prose on a dark card. The sequence is the existing "welcome" tutorial, reused rather than re-written: "Next"
 /// calls Notify("acknowledge"), which is the only event that moves it, and the steps that follow it wait on the player doing
 /// things that cannot happen until a restaurant is chosen. Once a restaurant exists the sequence is complete, the panel stays
 /// hidden, and the normal city tips take over unchanged.
@@ -274,7 +274,7 @@ public sealed class CityPrelude : MonoBehaviour
             return;
         }
 
-        // Notify("acknowledge") is what the welcome step is defined on (ADR-0012); the panels after it wait on events the
+        // Notify("acknowledge") is what the welcome step is defined on; the panels after it wait on events the
         // player can only reach once a restaurant exists, so this is the last thing the comic itself can do.
         if (!progress.Notify(AdvanceEvent))
         {
