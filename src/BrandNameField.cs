@@ -175,7 +175,7 @@ public class BrandNameField : MonoBehaviour, IPointerClickHandler
         }
 
         // Names are capped at 24 characters; extra keystrokes are dropped silently.
-        if (!RestaurantBranding.IsNameCharacter(character) || value.Length >= 24)
+        if (!RestaurantBranding.IsNameCharacter(character) || value.Length >= RestaurantBranding.MaxNameLength)
         {
             return;
         }

@@ -18,7 +18,7 @@ namespace KitchenRivals.Simulation
     /// </summary>
     public static class RestaurantBranding
     {
-        private const int MaxNameLength = 24;
+        public const int MaxNameLength = 24;
         private const string NamePunctuation = " '&-.!,";
 
         private static readonly string[] PaletteKeys =
